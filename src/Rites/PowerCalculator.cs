@@ -10,6 +10,7 @@
 using System;
 using System.Globalization;
 using RestedRites.Configuration;
+using RestedRites.Models;
 using RestedRites;
 
 namespace RestedRites.Rites
