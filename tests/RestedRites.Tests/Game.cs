@@ -1,0 +1,74 @@
+/*
+ * Each test plays a fresh game through the example host: the plug-in loaded as BepInEx loads it
+ * (with an optional settings file), a loaded world and a spawned local player. Console output,
+ * where the plug-in logs and the game shows messages, is captured. Tests run one at a time because
+ * the game, the loader and the libraries are process-wide.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using ExampleHost;
+using RestedRites;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RestedRites.Tests
+{
+    public sealed class Game : IDisposable
+    {
+        public static readonly string ConfigFile = Path.Combine(Paths.ConfigPath, RestedRitesPlugin.ModGuid + ".cfg");
+
+        private readonly TextWriter m_console = Console.Out;
+        private readonly StringWriter m_output = new StringWriter();
+
+        public Game(string settings = null)
+        {
+            Directory.CreateDirectory(Paths.ConfigPath);
+            File.Delete(ConfigFile);
+            if (settings != null)
+            {
+                File.WriteAllText(ConfigFile, settings);
+            }
+            Console.SetOut(m_output);
+            World.LoadPlugin();
+            World.LoadWorld();
+            Player = World.SpawnPlayer();
+        }
+
+        public Player Player { get; private set; }
+
+        public string Output => m_output.ToString();
+
+        public void Respawn(ZPackage profile)
+        {
+            UnityEngine.Object.Destroy(Player.gameObject);
+            Player = World.SpawnPlayer(profile);
+        }
+
+        /// <summary>Mounts each trophy on a stand of its own and attunes it with Shift+E, in the order given.</summary>
+        public ItemStand Attune(params string[] trophies)
+        {
+            ItemStand stand = null;
+            foreach (string trophy in trophies)
+            {
+                stand = World.PlaceItemStand(new Vector3(2f, 0f, 0f));
+                stand.UseItem(Player, World.Item(trophy));
+                World.ShiftUse(stand);
+            }
+            return stand;
+        }
+
+        public StatusEffect Rested => Player.GetSEMan().GetStatusEffect(SEMan.s_statusEffectRested);
+
+        public void Dispose()
+        {
+            World.UnloadPlugin();
+            World.UnloadWorld();
+            Console.SetOut(m_console);
+            File.Delete(ConfigFile);
+        }
+    }
+}
