@@ -42,9 +42,10 @@ namespace RestedRites.Tests
 
         public string Output => m_output.ToString();
 
+        /// <summary>The player leaves the world with the saved profile and spawns again.</summary>
         public void Respawn(ZPackage profile)
         {
-            UnityEngine.Object.Destroy(Player.gameObject);
+            World.UnloadWorld();
             Player = World.SpawnPlayer(profile);
         }
 
