@@ -23,8 +23,9 @@ namespace ExampleHost
     {
         public static readonly string[] EffectPrefabs =
         {
-            "sfx_lore", "vfx_blocked", "fx_StaffShield_Hit", "sfx_metal_blocked_overlay", "vfx_HealthUpgrade",
-            "sfx_dverger_heal_finish", "vfx_blobtar_hit", "vfx_Frost", "sfx_frozenking_charge_whoosh", "vfx_FireballHit", "fx_crit"
+            "sfx_lore", "vfx_StaminaUpgrade", "sfx_Potion_stamina_Start", "fx_crit", "vfx_blocked", "fx_StaffShield_Hit",
+            "sfx_metal_blocked_overlay", "vfx_HealthUpgrade", "sfx_dverger_heal_finish", "vfx_blobtar_hit", "vfx_Frost",
+            "sfx_frozenking_charge_whoosh", "vfx_FireballHit", "vfx_BombBlob_explode_frost"
         };
 
         public static GameObject PluginObject { get; private set; }

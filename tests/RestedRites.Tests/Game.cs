@@ -5,6 +5,7 @@
  * the game, the loader and the libraries are process-wide.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -23,6 +24,7 @@ namespace RestedRites.Tests
 
         private readonly TextWriter m_console = Console.Out;
         private readonly StringWriter m_output = new StringWriter();
+        private readonly List<GameObject> m_creatures = new List<GameObject>();
 
         public Game(string settings = null)
         {
@@ -62,12 +64,23 @@ namespace RestedRites.Tests
             return stand;
         }
 
+        /// <summary>A creature of the game at that position, found by physics queries.</summary>
+        public Character Creature(Vector3 position)
+        {
+            var creature = new GameObject("Wolf");
+            m_creatures.Add(creature);
+            creature.transform.position = position;
+            creature.AddComponent<Collider>();
+            return creature.AddComponent<Character>();
+        }
+
         public StatusEffect Rested => Player.GetSEMan().GetStatusEffect(SEMan.s_statusEffectRested);
 
         public void Dispose()
         {
             World.UnloadPlugin();
             World.UnloadWorld();
+            m_creatures.ForEach(c => UnityEngine.Object.Destroy(c));
             Console.SetOut(m_console);
             File.Delete(ConfigFile);
         }
