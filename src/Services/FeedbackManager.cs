@@ -399,7 +399,7 @@ namespace RestedRites.Services
 
             if (ModConfig.EnableCombatFloatingText.Value && DamageText.instance != null)
             {
-                DamageText.instance.ShowText(DamageText.TextType.Blocked, player.transform.position + Vector3.up * 0.5f, "CARAPACE WARD (-80%)", true);
+                DamageText.instance.ShowText(DamageText.TextType.Blocked, player.transform.position + Vector3.up * 0.5f, $"CARAPACE WARD (-{ModConfig.SeekerSoldier_DamageMitigation.Value:0}%)", true);
             }
         }
 
@@ -515,7 +515,7 @@ namespace RestedRites.Services
             // Damage of 0.1 or less skips the area query, leaving only the visual effect.
             if (damage > 0.1f)
             {
-                var hits = Physics.OverlapSphere(position, 4.0f);
+                var hits = Physics.OverlapSphere(position, ModConfig.Brenna_BlastRadius.Value);
                 var hitCharacters = new HashSet<Character>();
                 foreach (var hit in hits)
                 {

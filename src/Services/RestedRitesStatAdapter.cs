@@ -112,16 +112,16 @@ public static class RestedRitesStatAdapter
         if (s_bloodboundEmpowered && AttunementManager.HasActiveSetBonus(attacker, SetId.TheBloodbound, 3))
         {
             // The charge is used up before the multiplier is applied, so only one attack gets the
-            // 2x. If the 3pc bonus is gone, the charge stays armed until it returns.
+            // empowered multiplier. If the 3pc bonus is gone, the charge stays armed until it returns.
             s_bloodboundEmpowered = false;
-            ctx.AddMultiplier(2.0f, "The Bloodbound (Empowered)");
+            ctx.AddMultiplier(RestedRites.Configuration.ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value, "The Bloodbound (Empowered)");
             FeedbackManager.TriggerBloodboundStrike(ctx.Hit.m_point);
         }
 
         // High Stamina: 4pc Plains Tribe Bash Bonus
         if (AttunementManager.HasActiveSetBonus(attacker, SetId.ThePlainsTribe, 4))
         {
-            ctx.AddExtraDamageFromPhysical(DamageType.Chop, 0.15f, "The Plains Tribe (4pc)");
+            ctx.AddExtraDamageFromPhysical(DamageType.Fire, RestedRites.Configuration.ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value / 100f, "The Plains Tribe (4pc)");
         }
 
         // Charred Duo Bow Damage
@@ -134,7 +134,7 @@ public static class RestedRitesStatAdapter
                                  ctx.GetDamage(DamageType.Poison) > 0.01f;
             if (isFireOrPoison)
             {
-                ctx.AddIncreasedPercent(0.25f, "The Charred Duo");
+                ctx.AddIncreasedPercent(RestedRites.Configuration.ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value / 100f, "The Charred Duo");
             }
         }
     }
@@ -147,30 +147,34 @@ public static class RestedRitesStatAdapter
         // Seeker Soldier: Carapace Ward
         if (AttunementManager.TryGetActivePower(player, TrophyId.SeekerSoldier, out float carapacePower))
         {
-            // The cooldown shrinks as power grows: power 1 gives 75s and power 1.5 gives 50s.
-            // Power at 0.01 or below falls back to 75s so the division never blows up.
-            float mitigationCooldown = carapacePower > 0.01f ? 75f / carapacePower : 75f;
+            // The cooldown shrinks as power grows: with the default 75s, power 1 gives 75s and
+            // power 1.5 gives 50s. Power at 0.01 or below keeps the setting so the division never
+            // blows up.
+            float baseCooldown = RestedRites.Configuration.ModConfig.SeekerSoldier_CooldownSeconds.Value;
+            float mitigationCooldown = carapacePower > 0.01f ? baseCooldown / carapacePower : baseCooldown;
             if (ProcCooldownManager.TryTrigger(player, $"{OwnerKey}_CarapaceWard", mitigationCooldown))
             {
-                // Total damage is read before the 0.2 multipliers cut it, so the counter message
-                // shows half of the unmitigated hit.
+                // Total damage is read before the mitigation multipliers cut it, so the counter
+                // text shows the reflected share of the unmitigated hit.
                 float originalDmg = ctx.GetTotalDamage();
-                // Only blunt, pierce and slash are cut to 20%. Elemental damage in the same hit
-                // goes through unchanged.
-                ctx.AddMultiplier(0.2f, "Carapace Ward", DamageType.Blunt);
-                ctx.AddMultiplier(0.2f, "Carapace Ward", DamageType.Pierce);
-                ctx.AddMultiplier(0.2f, "Carapace Ward", DamageType.Slash);
+                // Only blunt, pierce and slash are cut by the mitigation (80% by default, leaving
+                // 20%). Elemental damage in the same hit goes through unchanged.
+                float mitigation = RestedRites.Configuration.ModConfig.SeekerSoldier_DamageMitigation.Value;
+                ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Blunt);
+                ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Pierce);
+                ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Slash);
 
                 FeedbackManager.TriggerCarapaceWard(player, ctx.Hit.m_point);
-                player.Message(MessageHud.MessageType.TopLeft, $"Carapace Ward absorbed 80% damage! ({mitigationCooldown:F0}s CD)");
+                player.Message(MessageHud.MessageType.TopLeft, $"Carapace Ward absorbed {mitigation:0}% damage! ({mitigationCooldown:F0}s CD)");
 
                 // Hive's Chitin 3pc: Counter-Attack
                 if (ctx.Attacker != null && AttunementManager.HasActiveSetBonus(player, SetId.TheHiveChitin, 3))
                 {
-                    if (DamagePipeline.ReflectDamage(player, ctx.Attacker, ctx, 0.5f, DamageType.Blunt, "Carapace Counter"))
+                    float reflectPercent = RestedRites.Configuration.ModConfig.Set_HiveChitin_3pc_ReflectPercent.Value;
+                    if (DamagePipeline.ReflectDamage(player, ctx.Attacker, ctx, reflectPercent / 100f, DamageType.Blunt, "Carapace Counter"))
                     {
-                        FeedbackManager.TriggerCarapaceCounter(ctx.Attacker, originalDmg * 0.5f);
-                        player.Message(MessageHud.MessageType.TopLeft, "<color=#00FFFF><b>Carapace Counter: Reflected 50% damage!</b></color>");
+                        FeedbackManager.TriggerCarapaceCounter(ctx.Attacker, originalDmg * (reflectPercent / 100f));
+                        player.Message(MessageHud.MessageType.TopLeft, $"<color=#00FFFF><b>Carapace Counter: Reflected {reflectPercent:0}% damage!</b></color>");
                     }
                 }
             }
@@ -180,7 +184,7 @@ public static class RestedRitesStatAdapter
         if (ctx.Attacker != null && !ctx.Hit.m_ranged && AttunementManager.HasActiveSetBonus(player, SetId.TheGelatinousHorde, 3))
         {
             // Applies to melee hits only, so ranged attackers are never frosted back.
-            DamagePipeline.ApplyOnHitStatus(ctx.Attacker, "Frost", 0f, 4f, player);
+            DamagePipeline.ApplyOnHitStatus(ctx.Attacker, "Frost", 0f, RestedRites.Configuration.ModConfig.Set_GelatinousHorde_3pc_ChillDuration.Value, player);
         }
     }
 
@@ -192,11 +196,14 @@ public static class RestedRitesStatAdapter
         // Death Defiance: Last Stand
         if (AttunementManager.TryGetActivePower(player, TrophyId.Vile, out float lastStandHealPercent))
         {
-            // Draugr 3pc reduces Last Stand cooldown from 600s to 300s
+            // Draugr 3pc replaces the Last Stand cooldown with its own shorter one (300s against
+            // 600s by default)
             bool hasDraugrBonus = AttunementManager.HasActiveSetBonus(player, SetId.TheDraugrRevenants, 3);
             // The Draugr 3pc bonus is read each time the proc fires, so gaining or losing the set
             // changes the next cooldown right away.
-            float cooldown = hasDraugrBonus ? 300f : 600f;
+            float cooldown = hasDraugrBonus
+                ? RestedRites.Configuration.ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value
+                : RestedRites.Configuration.ModConfig.Vile_CooldownSeconds.Value;
             
             if (ProcCooldownManager.TryTrigger(player, $"{OwnerKey}_LastStand", cooldown, useInternalTime: true))
             {
@@ -226,10 +233,10 @@ public static class RestedRitesStatAdapter
         // Bloodbound Empowered Strike arming
         if (AttunementManager.HasActiveSetBonus(player, SetId.TheBloodbound, 3))
         {
-            // Arms one doubled attack for the next outgoing hit, which is used up in
+            // Arms one empowered attack for the next outgoing hit, which is used up in
             // OnAttackerModifiers. More kills before then don't stack the charge.
             s_bloodboundEmpowered = true;
-            player.Message(MessageHud.MessageType.TopLeft, "<color=#FF4500><b>Bloodbound: Next attack deals 2x damage!</b></color>");
+            player.Message(MessageHud.MessageType.TopLeft, $"<color=#FF4500><b>Bloodbound: Next attack deals {RestedRites.Configuration.ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value:0.#}x damage!</b></color>");
         }
     }
 
@@ -269,12 +276,13 @@ public static class RestedRitesStatAdapter
             if (AttunementManager.TryGetActivePower(attacker, TrophyId.Growth, out float tarPower))
             {
                 bool isRanged = ctx.Hit.m_ranged;
-                // Power sets the proc chance only on ranged hits. Melee always rolls a fixed 40%.
-                float chance = isRanged ? tarPower : 40f;
+                // Power sets the proc chance only on ranged hits. Melee rolls the light-attack
+                // chance setting.
+                float chance = isRanged ? tarPower : RestedRites.Configuration.ModConfig.Growth_TarProcChanceLight.Value;
 
                 if (UnityEngine.Random.Range(0f, 100f) < chance)
                 {
-                    DamagePipeline.ApplyOnHitStatus(victim, "Tarred", 0f, 8f, attacker);
+                    DamagePipeline.ApplyOnHitStatus(victim, "Tarred", 0f, RestedRites.Configuration.ModConfig.Growth_TarDuration.Value, attacker);
                     FeedbackManager.TriggerTarProc(victim);
                 }
             }
@@ -283,13 +291,13 @@ public static class RestedRitesStatAdapter
             if (AttunementManager.TryGetActivePower(attacker, TrophyId.FrostBlob, out float frostPower))
             {
                 bool isRanged = ctx.Hit.m_ranged;
-                // Same chance rule as the tar proc: ranged uses power as a percent, melee a flat
-                // 40%.
-                float chance = isRanged ? frostPower : 40f;
+                // Same chance rule as the tar proc: ranged uses power as a percent, melee the
+                // light-attack chance setting.
+                float chance = isRanged ? frostPower : RestedRites.Configuration.ModConfig.FrostBlob_ChillProcChanceLight.Value;
 
                 if (UnityEngine.Random.Range(0f, 100f) < chance)
                 {
-                    DamagePipeline.ApplyOnHitStatus(victim, "Frost", 0f, 8f, attacker);
+                    DamagePipeline.ApplyOnHitStatus(victim, "Frost", 0f, RestedRites.Configuration.ModConfig.FrostBlob_ChillDuration.Value, attacker);
                     FeedbackManager.TriggerFrostProc(victim);
                 }
             }
