@@ -209,7 +209,7 @@ namespace RestedRites.Tests
         }
 
         private const string Settings = "[9 - Trophy Rites (Plains)]\nGrowth_TarProcChanceLight = 100\nGrowth_TarDuration = 5\nVile_CooldownSeconds = 10\n"
-            + "[13 - Trophy Rites (Deep North)]\nFrostBlob_ChillProcChanceLight = 0\nFrostBlob_ChillDuration = 3\n"
+            + "[13 - Trophy Rites (Deep North)]\nFrostBlob_ChillProcChanceHeavy = 100\nFrostBlob_ChillProcChanceLight = 0\nFrostBlob_ChillDuration = 3\n"
             + "[14 - Trophy Rites (Hildir)]\nBrenna_BlastRadius = 6\n"
             + "[15 - Set Bonuses (4-Piece)]\nPlainsTribe_4pc_FireDamagePercent = 50\n"
             + "[16 - Set Bonuses (3-Piece)]\nGelatinousHorde_3pc_ChillDuration = 6\nBloodbound_3pc_EmpoweredDamageMultiplier = 3\nDraugrRevenants_3pc_LastStandCooldownSeconds = 5\n"
