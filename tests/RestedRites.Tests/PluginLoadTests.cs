@@ -2,6 +2,7 @@ using System.Linq;
 using ExampleHost;
 using HarmonyLib;
 using RestedRites.Configuration;
+using VikingLib.UI;
 using VikingLib.UI.Hub;
 using Xunit;
 
@@ -21,6 +22,8 @@ namespace RestedRites.Tests
                 Assert.Contains("RestedRites v0.4.0 loaded successfully.", game.Output);
                 Assert.True(ModConfig.ModEnabled.Value);
                 Assert.Contains(VikingHubRegistry.Tabs, t => t.Id == "rites");
+                game.Player.m_customData["RestedRites_AttunedTrophies"] = "TrophyBoar";
+                Assert.Contains(CharacterStatsGlossaryPanel.Show(game.Player), r => r.Category == "Rested Rites");
                 Assert.Equal(new[]
                 {
                     "Hud.UpdateStatusEffects", "ItemData.GetTooltip", "ItemStand.GetHoverText", "ItemStand.Interact",
