@@ -116,8 +116,6 @@ namespace BepInEx.Configuration
         public string Section { get; }
         public string Key { get; }
         public ConfigDescription Description { get; }
-        public abstract object BoxedValue { get; set; }
-
         /// <summary>Sets the value from its text in the file's format.</summary>
         public abstract void SetSerializedValue(string value);
     }
@@ -127,18 +125,10 @@ namespace BepInEx.Configuration
         internal ConfigEntry(string section, string key, T defaultValue, ConfigDescription description)
             : base(section, key, description)
         {
-            DefaultValue = defaultValue;
             Value = defaultValue;
         }
 
-        public T DefaultValue { get; }
         public T Value { get; set; }
-
-        public override object BoxedValue
-        {
-            get => Value;
-            set => Value = (T)value;
-        }
 
         public override void SetSerializedValue(string value)
         {
@@ -158,7 +148,6 @@ namespace BepInEx.Configuration
 
         public ConfigFile(string configPath)
         {
-            ConfigFilePath = configPath;
             if (!File.Exists(configPath))
             {
                 return;
@@ -179,8 +168,6 @@ namespace BepInEx.Configuration
                 }
             }
         }
-
-        public string ConfigFilePath { get; }
 
         public ConfigEntryBase this[string section, string key] => m_entries[(section, key)];
 

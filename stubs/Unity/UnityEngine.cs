@@ -36,6 +36,10 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
+        /// <summary>
+        /// A copy named "&lt;name&gt;(Clone)" with copies of the components; it is active and its
+        /// components wake, since prefabs are kept inactive here, as assets.
+        /// </summary>
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             if (original is not GameObject source)
@@ -47,7 +51,7 @@ namespace UnityEngine
             copy.transform.position = position;
             foreach (Component component in source.Components)
             {
-                copy.Attach(component.CloneFor(copy));
+                copy.Attach(component.Clone());
             }
             return (T)(Object)copy;
         }
@@ -182,7 +186,7 @@ namespace UnityEngine
             name = owner.name;
         }
 
-        internal Component CloneFor(GameObject owner)
+        internal Component Clone()
         {
             var copy = (Component)MemberwiseClone();
             copy.m_awake = false;
@@ -295,7 +299,6 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Vector3 v && this == v;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Quaternion
@@ -391,7 +394,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public readonly HashSet<string> m_keywords = new HashSet<string>();
+        private readonly HashSet<string> m_keywords = new HashSet<string>();
 
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
     }
@@ -401,8 +404,6 @@ namespace UnityEngine
         private readonly Dictionary<int, Color> m_colors = new Dictionary<int, Color>();
 
         public void SetColor(int nameID, Color value) => m_colors[nameID] = value;
-
-        public Color GetColor(int nameID) => m_colors.TryGetValue(nameID, out Color value) ? value : default;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

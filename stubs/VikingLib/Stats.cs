@@ -15,8 +15,6 @@ namespace VikingLib.Stats
         public StatToken(string name) => Name = name;
 
         public string Name { get; }
-
-        public override string ToString() => Name;
     }
 
     /// <summary>A stat with a base value that a multiplier scales.</summary>
