@@ -29,6 +29,13 @@ namespace RestedRites.Tests
             return game;
         }
 
+        /// <summary>The player's next hit is certain to be critical, and the ones after it are not.</summary>
+        private static void CritOnce(Player player)
+        {
+            int rolls = 0;
+            CharacterStatManager.ReplaceModifiersByOwner(player, "Test", new[] { StatModifier.Flat(CharacterStats.CriticalStrikeChance, 1f, "Test", c => rolls++ == 0, "Test") });
+        }
+
         private static Character Tough(Game game, Vector3 position)
         {
             Character creature = game.Creature(position);
@@ -148,8 +155,7 @@ namespace RestedRites.Tests
         public void BrennasCriticalBurstBurnsEachEnemyNearTheHitOnce()
         {
             using var game = Rested(1, null, "TrophySkeletonHildir");
-            int rolls = 0;
-            CharacterStatManager.ReplaceModifiersByOwner(game.Player, "Test", new[] { StatModifier.Flat(CharacterStats.CriticalStrikeChance, 1f, "Test", c => rolls++ == 0, "Test") });
+            CritOnce(game.Player);
             Character victim = Tough(game, new Vector3(1f, 0f, 0f));
             Character near = Tough(game, new Vector3(3f, 0f, 0f));
             Character far = Tough(game, new Vector3(6f, 0f, 0f));
@@ -242,8 +248,7 @@ namespace RestedRites.Tests
             }
             using (var game = Rested(1, Settings, "TrophySkeletonHildir"))
             {
-                int rolls = 0;
-                CharacterStatManager.ReplaceModifiersByOwner(game.Player, "Test", new[] { StatModifier.Flat(CharacterStats.CriticalStrikeChance, 1f, "Test", c => rolls++ == 0, "Test") });
+                CritOnce(game.Player);
                 Character victim = Tough(game, new Vector3(1f, 0f, 0f));
                 Character far = Tough(game, new Vector3(6f, 0f, 0f));
                 Hit(game.Player, victim, 100f);
