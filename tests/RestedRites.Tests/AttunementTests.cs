@@ -15,20 +15,13 @@ namespace RestedRites.Tests
             + "[<color=yellow><b>Shift + E</b></color>] {0}: <color=#00FFFF>Gluttonous Digestion</color>\n"
             + "Rite: <color=#80FF80>+50% Food Duration</color>\nSet: <color=#00FFFF>Pioneers of the Wilds</color> ({1}/4 Active)";
 
-        private static ItemStand Mount(Player player, string trophy)
-        {
-            ItemStand stand = World.PlaceItemStand(new Vector3(2f, 0f, 0f));
-            stand.UseItem(player, World.Item(trophy));
-            return stand;
-        }
-
         private static string Attuned(Player player) => player.m_customData.TryGetValue(AttunementManager.CustomDataKey, out string value) ? value : null;
 
         [Fact]
         public void ShiftUseAttunesTheTrophyKeepsItOnTheStandAndGivesFeedback()
         {
             using var game = new Game();
-            ItemStand stand = Mount(game.Player, "TrophyBoar");
+            ItemStand stand = game.Mount("TrophyBoar");
             Assert.False(World.ShiftUse(stand));
 
             Assert.Equal("TrophyBoar", Attuned(game.Player));
@@ -45,7 +38,7 @@ namespace RestedRites.Tests
         public void TheAlternateUseAttunesAndTheStandsOwnEffectsPlay()
         {
             using var game = new Game();
-            ItemStand stand = Mount(game.Player, "TrophyForestTroll");
+            ItemStand stand = game.Mount("TrophyForestTroll");
             stand.m_effects.m_effectPrefabs = new[] { ZNetScene.instance.GetPrefab("vfx_Frost") };
             stand.Interact(game.Player, false, true);
 
@@ -58,13 +51,13 @@ namespace RestedRites.Tests
         public void PlainUseAHoldAndItemsWithoutARiteKeepTheGamesBehaviour()
         {
             using var game = new Game();
-            ItemStand stand = Mount(game.Player, "TrophyBoar");
+            ItemStand stand = game.Mount("TrophyBoar");
             Assert.False(stand.Interact(game.Player, true, false));
             Assert.True(stand.HaveAttachment());
             Assert.True(stand.Interact(game.Player, false, false));
             Assert.False(stand.HaveAttachment());
 
-            ItemStand other = Mount(game.Player, "TrophyEikthyr");
+            ItemStand other = game.Mount("TrophyEikthyr");
             Assert.True(World.ShiftUse(other));
             Assert.False(other.HaveAttachment());
             Assert.Null(Attuned(game.Player));
@@ -113,7 +106,7 @@ namespace RestedRites.Tests
         public void TheStandsHoverTextShowsTheRiteAndItsSet()
         {
             using var game = new Game();
-            ItemStand stand = Mount(game.Player, "TrophyBoar");
+            ItemStand stand = game.Mount("TrophyBoar");
             Assert.Equal(string.Format(BoarHover, "Attune", 0), stand.GetHoverText());
 
             World.ShiftUse(stand);
@@ -122,7 +115,7 @@ namespace RestedRites.Tests
             Assert.Equal(string.Format(BoarHover, "Attuned", 1), stand.GetHoverText());
 
             Assert.Equal("Item stand ( Empty )\n[<color=yellow><b>E</b></color>] Attach", World.PlaceItemStand(Vector3.zero).GetHoverText());
-            Assert.Equal("Item stand ( Eikthyr trophy )\n[<color=yellow><b>E</b></color>] Take", Mount(game.Player, "TrophyEikthyr").GetHoverText());
+            Assert.Equal("Item stand ( Eikthyr trophy )\n[<color=yellow><b>E</b></color>] Take", game.Mount("TrophyEikthyr").GetHoverText());
         }
 
         [Fact]

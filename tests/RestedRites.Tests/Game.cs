@@ -51,17 +51,21 @@ namespace RestedRites.Tests
             Player = World.SpawnPlayer(profile);
         }
 
-        /// <summary>Mounts each trophy on a stand of its own and attunes it with Shift+E, in the order given.</summary>
-        public ItemStand Attune(params string[] trophies)
+        /// <summary>Mounts the trophy on a new item stand beside the player.</summary>
+        public ItemStand Mount(string trophy)
         {
-            ItemStand stand = null;
+            ItemStand stand = World.PlaceItemStand(new Vector3(2f, 0f, 0f));
+            stand.UseItem(Player, World.Item(trophy));
+            return stand;
+        }
+
+        /// <summary>Mounts each trophy on a stand of its own and attunes it with Shift+E, in the order given.</summary>
+        public void Attune(params string[] trophies)
+        {
             foreach (string trophy in trophies)
             {
-                stand = World.PlaceItemStand(new Vector3(2f, 0f, 0f));
-                stand.UseItem(Player, World.Item(trophy));
-                World.ShiftUse(stand);
+                World.ShiftUse(Mount(trophy));
             }
-            return stand;
         }
 
         /// <summary>A creature of the game at that position, found by physics queries.</summary>
