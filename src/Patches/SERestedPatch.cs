@@ -267,18 +267,18 @@ namespace RestedRites.Patches
         }
 
         /// <summary>
-        /// Stats are synced even when the player is null, before the null check returns. At comfort
-        /// 0 only the plain localized name is restored, and the multipliers keep their previous
-        /// values.
+        /// Stats are synced first, even when the mod is disabled or the player is null, so a
+        /// disabled mod leaves no bonuses behind. At comfort 0 only the plain localized name is
+        /// restored, and the multipliers keep their previous values.
         /// </summary>
         public static void ApplyCustomModifiers(SE_Rested rested, Player player)
         {
+            RestedRitesStatAdapter.SyncPlayer(player);
+
             if (!ModConfig.ModEnabled.Value || rested == null)
             {
                 return;
             }
-
-            RestedRitesStatAdapter.SyncPlayer(player);
 
             if (player == null)
             {

@@ -116,6 +116,11 @@ namespace RestedRites.Tests
             Assert.Equal(new[] { 100f, 0f, 0f, 0f }, Slots(2));
             Assert.Equal("Rested 2 (Boar)", game.Rested.m_name);
             Assert.DoesNotContain(CharacterStatManager.GetModifiers(game.Player), m => m.Stat == CharacterStats.StaminaRegen);
+
+            SynchronizationManager.ApplyServerConfiguration(World.PluginObject.GetComponent<RestedRitesPlugin>().Config, new[] { ("1 - General", "Enabled", "false") });
+            Assert.DoesNotContain(CharacterStatManager.GetModifiers(game.Player), m => Equals(m.Owner, "RestedRites"));
+            SynchronizationManager.ApplyServerConfiguration(World.PluginObject.GetComponent<RestedRitesPlugin>().Config, new[] { ("1 - General", "Enabled", "true") });
+            Assert.Contains(CharacterStatManager.GetModifiers(game.Player), m => m.Stat == CharacterStats.FoodDurationMultiplier && Equals(m.Owner, "RestedRites"));
         }
     }
 }
