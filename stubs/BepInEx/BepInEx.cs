@@ -2,7 +2,8 @@
  * Stand-in for BepInEx, the mod loader: the plug-in attributes, BaseUnityPlugin with its Logger and
  * Config, the log source and the configuration file. A plug-in's Config is the file
  * BepInEx/config/<GUID>.cfg under the game's folder (the working directory), read when the plug-in
- * is created; Bind gives the value saved there under the same section and key, or the default.
+ * is created; Bind gives the value saved there under the same section and key, or the default when
+ * none is saved or the saved one does not parse.
  */
 using System;
 using System.Collections.Generic;
@@ -130,11 +131,19 @@ namespace BepInEx.Configuration
 
         public T Value { get; set; }
 
+        /// <summary>A value that does not parse is ignored with a warning, and the entry keeps its value.</summary>
         public override void SetSerializedValue(string value)
         {
-            Value = typeof(T) == typeof(string) ? (T)(object)value
-                : typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), value, true)
-                : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            try
+            {
+                Value = typeof(T) == typeof(string) ? (T)(object)value
+                    : typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), value, true)
+                    : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            }
+            catch (Exception e)
+            {
+                new ManualLogSource("BepInEx").LogWarning($"Config value of setting \"{Section}.{Key}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {value}");
+            }
         }
     }
 

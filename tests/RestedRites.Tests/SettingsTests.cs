@@ -37,13 +37,16 @@ namespace RestedRites.Tests
         public void ValuesSavedInTheFileAreTheValuesRead()
         {
             using var game = new Game("## Settings file\n[1 - General]\n\n# Setting type: Boolean\nLogRestingTransitions = false\nCommonScalingFactor = 3\n"
-                + "[3 - Power & Progression]\n# ProgressionType = Custom\nCommonScalingFactor = 2\nProgressionType = uniform\n"
+                + "[2 - Rested Duration]\nDurationPerComfortSeconds = twenty\n[3 - Power & Progression]\n# ProgressionType = Custom\nCommonScalingFactor = 2\nProgressionType = uniform\n"
                 + "[7 - Trophy Rites (Swamp)]\nDraugr_SneakAttackMultiplier = 2.5\n");
             Assert.False(ModConfig.LogRestingTransitions.Value);
             Assert.Equal(2f, ModConfig.CommonScalingFactor.Value);
             Assert.Equal(ProgressionModel.Uniform, ModConfig.ProgressionType.Value);
             Assert.Equal(2.5f, ModConfig.Draugr_SneakDamage.Value);
             Assert.Equal(10f, ModConfig.BaseDurationMinutes.Value);
+            Assert.Equal(20f, ModConfig.DurationPerComfortSeconds.Value);
+            Assert.Contains("Config value of setting \"2 - Rested Duration.DurationPerComfortSeconds\" could not be parsed and will be ignored.", game.Output);
+            Assert.Contains("RestedRites v0.4.0 loaded successfully.", game.Output);
         }
 
         [Fact]
@@ -119,7 +122,8 @@ namespace RestedRites.Tests
 
             SynchronizationManager.ApplyServerConfiguration(World.PluginObject.GetComponent<RestedRitesPlugin>().Config, new[] { ("1 - General", "Enabled", "false") });
             Assert.DoesNotContain(CharacterStatManager.GetModifiers(game.Player), m => Equals(m.Owner, "RestedRites"));
-            SynchronizationManager.ApplyServerConfiguration(World.PluginObject.GetComponent<RestedRitesPlugin>().Config, new[] { ("1 - General", "Enabled", "true") });
+            SynchronizationManager.ApplyServerConfiguration(World.PluginObject.GetComponent<RestedRitesPlugin>().Config,
+                new[] { ("1 - General", "Enabled", "true"), ("3 - Power & Progression", "CommonScalingFactor", "double") });
             Assert.Contains(CharacterStatManager.GetModifiers(game.Player), m => m.Stat == CharacterStats.FoodDurationMultiplier && Equals(m.Owner, "RestedRites"));
         }
     }
