@@ -277,6 +277,12 @@ public class Hud : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateStatusEffects(List<StatusEffect> statusEffects)
     {
+        // As in the game, all rows are destroyed and built again whenever the count changes.
+        if (m_statusEffects.Count != statusEffects.Count)
+        {
+            m_statusEffects.ForEach(row => UnityEngine.Object.Destroy(row.gameObject));
+            m_statusEffects.Clear();
+        }
         while (m_statusEffects.Count < statusEffects.Count)
         {
             var row = new GameObject("StatusEffect", typeof(RectTransform));
@@ -287,11 +293,6 @@ public class Hud : MonoBehaviour
             icon.AddComponent<Image>();
             icon.transform.SetParent(row.transform);
             m_statusEffects.Add((RectTransform)row.transform);
-        }
-        while (m_statusEffects.Count > statusEffects.Count)
-        {
-            UnityEngine.Object.Destroy(m_statusEffects[m_statusEffects.Count - 1].gameObject);
-            m_statusEffects.RemoveAt(m_statusEffects.Count - 1);
         }
 
         for (int i = 0; i < statusEffects.Count; i++)

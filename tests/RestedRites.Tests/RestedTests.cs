@@ -188,15 +188,22 @@ namespace RestedRites.Tests
             game.Player.GetSEMan().AddStatusEffect(new VikingStatusEffect { name = "Stoneskin", m_name = "Stoneskin", m_tooltip = "+10 Armor" });
             World.Rest(1);
             World.Advance(1f);
+            var wet = game.Player.GetSEMan().AddStatusEffect(new StatusEffect { name = "Wet", m_name = "Wet" });
+            World.StopResting();
+            World.Advance(1f);
 
             var rows = Traverse.Create(Hud.instance).Field<List<RectTransform>>("m_statusEffects").Value;
             var effects = game.Player.GetSEMan().GetStatusEffects();
             var restedRow = rows[effects.IndexOf(game.Rested)];
             Assert.Equal("Rested 1 (Boar)", restedRow.Find("Name").GetComponent<TMP_Text>().text);
             var tooltip = restedRow.GetComponent<UITooltip>();
-            Assert.Equal(("Rested 1 (Boar)", "Remaining: 10m 00s (Total: 10m)"), (tooltip.m_topic, tooltip.m_text));
+            Assert.Equal(("Rested 1 (Boar)", "Remaining: 9m 59s (Total: 10m)"), (tooltip.m_topic, tooltip.m_text));
             var vikingTooltip = rows[effects.FindIndex(e => e is VikingStatusEffect)].GetComponent<UITooltip>();
             Assert.Equal(("Stoneskin", "+10 Armor"), (vikingTooltip.m_topic, vikingTooltip.m_text));
+
+            World.Advance(600f);
+            Assert.Null(game.Rested);
+            Assert.Null(rows[effects.IndexOf(wet)].GetComponent<UITooltip>());
         }
 
         [Fact]
