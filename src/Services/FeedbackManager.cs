@@ -503,13 +503,7 @@ namespace RestedRites.Services
         /// </summary>
         public static void TriggerBrennaFireburst(Vector3 position, float damage, Player attacker)
         {
-            // The damage is applied inside the feedback toggle, so disabling sensory feedback also
-            // disables the fireburst damage itself.
-            if (!ModConfig.EnableSensoryFeedback.Value)
-            {
-                return;
-            }
-
+            // SpawnEffect checks the feedback toggle itself; the damage below applies either way.
             SpawnEffect("vfx_FireballHit", position, Quaternion.identity, "vfx_corpse_destruction_hit");
 
             // Damage of 0.1 or less skips the area query, leaving only the visual effect.
@@ -549,9 +543,9 @@ namespace RestedRites.Services
         /// </summary>
         public static void TriggerGeirrhafaFrostFog(Vector3 position, Player player)
         {
-            // As with the fireburst, the frost status is applied only while feedback is enabled. A
-            // null player skips both the visual effect and the status.
-            if (!ModConfig.EnableSensoryFeedback.Value || player == null)
+            // As with the fireburst, the frost status is applied whether or not feedback is
+            // enabled. A null player skips both the visual effect and the status.
+            if (player == null)
             {
                 return;
             }

@@ -236,11 +236,19 @@ namespace RestedRites.Tests
         }
 
         [Fact]
-        public void WithSensoryFeedbackOffNoEffectIsSpawned()
+        public void WithSensoryFeedbackOffNoEffectIsSpawnedButBurstAndFogStillLand()
         {
             using var game = new Game("[18 - UI & Feedback]\nEnableSensoryFeedback = false\n");
             Assert.Null(FeedbackManager.SpawnEffect("vfx_Frost", Vector3.zero, Quaternion.identity));
             game.Attune("TrophyBoar");
+
+            // The fire burst and the frost fog still do their damage and chill.
+            Character wolf = game.Creature(new Vector3(1f, 0f, 0f));
+            wolf.m_maxHealth = wolf.m_health = 1000f;
+            FeedbackManager.TriggerBrennaFireburst(Vector3.zero, 50f, game.Player);
+            FeedbackManager.TriggerGeirrhafaFrostFog(Vector3.zero, game.Player);
+            Assert.Equal(950f, wolf.GetHealth(), 3);
+            Assert.True(wolf.GetSEMan().HaveStatusEffect("Frost".GetStableHashCode()));
             Assert.DoesNotContain("[Effect]", game.Output);
         }
     }
