@@ -130,7 +130,7 @@ namespace RestedRites.Patches
         // Recording happens before the lookup so that the highest-source query can take this rest
         // into account.
         RestedBuffManager.RecordComfortRest(player, comfort);
-        int highestSourceComfort = RestedBuffManager.GetHighestActiveComfort(player, RestedBuffManager.GetNow(), out float bestElapsedSeconds);
+        int highestSourceComfort = RestedBuffManager.GetHighestActiveComfort(player, RestedBuffManager.GetNow(), out float bestRemainingSeconds);
         // When no source is reported, the current comfort is used for both the map entry and the
         // tier lookup.
         if (highestSourceComfort < 1)
@@ -140,14 +140,14 @@ namespace RestedRites.Patches
 
         RestedComfortMap[__instance] = highestSourceComfort;
 
-        // With tier data, the total is the tier's original duration and m_time becomes that
-        // duration minus the elapsed seconds, clamped at zero; for example 600 and 150 elapsed
-        // give 450.
+        // With tier data, the total is the tier's original duration and m_time, the elapsed
+        // time, becomes that duration minus the remaining seconds, clamped at zero; for example
+        // 600 with 450 remaining gives 150.
         if (RestedBuffManager.TryGetTierData(player, highestSourceComfort, out ComfortTierData tierData) && tierData.OriginalDuration > 0f)
         {
             __instance.m_ttl = tierData.OriginalDuration;
-            float remainingTime = Mathf.Max(0f, tierData.OriginalDuration - bestElapsedSeconds);
-            StatusEffectTimeRef(__instance) = remainingTime;
+            float elapsedTime = Mathf.Max(0f, tierData.OriginalDuration - bestRemainingSeconds);
+            StatusEffectTimeRef(__instance) = elapsedTime;
         }
         else
         {
