@@ -341,10 +341,10 @@ namespace RestedRites.Patches
                 string eitrName = Localization.instance != null ? Localization.instance.Localize("$se_eitrregen") : "Eitr regen";
                 string skillName = Localization.instance != null ? Localization.instance.Localize("$se_skillgain") : "Skill improvement";
 
-                if (Math.Abs(healthPct) > 0.01f) sb.Append($"{healthName}: +{healthPct:0}%\n");
-                if (Math.Abs(staminaPct) > 0.01f) sb.Append($"{staminaName}: +{staminaPct:0}%\n");
-                if (Math.Abs(eitrPct) > 0.01f) sb.Append($"{eitrName}: +{eitrPct:0}%\n");
-                if (Math.Abs(skillPct) > 0.01f) sb.Append($"{skillName}: +{skillPct:0}%\n");
+                if (Math.Abs(healthPct) > 0.01f) sb.Append($"{healthName}: {healthPct:+0;-0}%\n");
+                if (Math.Abs(staminaPct) > 0.01f) sb.Append($"{staminaName}: {staminaPct:+0;-0}%\n");
+                if (Math.Abs(eitrPct) > 0.01f) sb.Append($"{eitrName}: {eitrPct:+0;-0}%\n");
+                if (Math.Abs(skillPct) > 0.01f) sb.Append($"{skillName}: {skillPct:+0;-0}%\n");
             }
 
             // Negative remaining time shows as 0s. For example, 605 s shows as "10m 05s".

@@ -355,7 +355,8 @@ namespace RestedRites.Patches
 
         /// <summary>
         /// Baseline lines appear only when the baseline buff is enabled and a multiplier differs
-        /// from 1 by more than 0.0001. For example, 1.25 shows as +25%, and 1.0 is omitted.
+        /// from 1 by more than 0.0001. For example, 1.25 shows as +25%, 0.8 as -20%, and 1.0 is
+        /// omitted.
         /// </summary>
         public static string FormatRestedTooltip(SE_Rested rested)
         {
@@ -373,10 +374,10 @@ namespace RestedRites.Patches
                 string eiLabel = Localization.instance != null ? Localization.instance.Localize("$se_eitrregen") : "Eitr regen";
                 string sxpLabel = Localization.instance != null ? Localization.instance.Localize("$se_skillgain") : "Skill improvement";
 
-                if (Math.Abs(hpPct) > 0.01f) sb.Append($"{hpLabel}: +{hpPct:0}%\n");
-                if (Math.Abs(stPct) > 0.01f) sb.Append($"{stLabel}: +{stPct:0}%\n");
-                if (Math.Abs(eiPct) > 0.01f) sb.Append($"{eiLabel}: +{eiPct:0}%\n");
-                if (Math.Abs(sxpPct) > 0.01f) sb.Append($"{sxpLabel}: +{sxpPct:0}%\n");
+                if (Math.Abs(hpPct) > 0.01f) sb.Append($"{hpLabel}: {hpPct:+0;-0}%\n");
+                if (Math.Abs(stPct) > 0.01f) sb.Append($"{stLabel}: {stPct:+0;-0}%\n");
+                if (Math.Abs(eiPct) > 0.01f) sb.Append($"{eiLabel}: {eiPct:+0;-0}%\n");
+                if (Math.Abs(sxpPct) > 0.01f) sb.Append($"{sxpLabel}: {sxpPct:+0;-0}%\n");
             }
 
             // Remaining 125.7 seconds shows as "2m 05s" and 42 seconds as "42s". A total of 720
