@@ -332,9 +332,12 @@ namespace RestedRites.Services
                     if (r != null)
                     {
                         // The existing block is read first so that other per-renderer overrides
-                        // survive. Only the emission colour is replaced.
+                        // survive. Only the emission colour is replaced: the flash is added to the
+                        // material's own emission, so a glowing trophy keeps its glow afterwards.
                         r.GetPropertyBlock(_propBlock);
-                        _propBlock.SetColor(EmissionColorId, targetEmission);
+                        Material mat = r.sharedMaterial;
+                        Color ownEmission = mat != null && mat.HasProperty(EmissionColorId) ? mat.GetColor(EmissionColorId) : Color.black;
+                        _propBlock.SetColor(EmissionColorId, ownEmission + targetEmission);
                         r.SetPropertyBlock(_propBlock);
                     }
                 }

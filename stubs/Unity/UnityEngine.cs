@@ -321,7 +321,11 @@ namespace UnityEngine
             this.a = a;
         }
 
+        public static Color black => new Color(0f, 0f, 0f);
+
         public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
+
+        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
     }
 
     /// <summary>The engine's clock, which the host advances.</summary>
@@ -396,7 +400,15 @@ namespace UnityEngine
     {
         private readonly HashSet<string> m_keywords = new HashSet<string>();
 
+        private readonly Dictionary<int, Color> m_colors = new Dictionary<int, Color>();
+
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
+
+        public bool HasProperty(int nameID) => m_colors.ContainsKey(nameID);
+
+        public Color GetColor(int nameID) => m_colors.TryGetValue(nameID, out Color color) ? color : Color.black;
+
+        public void SetColor(int nameID, Color value) => m_colors[nameID] = value;
     }
 
     public class MaterialPropertyBlock
@@ -435,6 +447,8 @@ namespace UnityEngine
         private readonly MaterialPropertyBlock m_block = new MaterialPropertyBlock();
 
         public Material[] sharedMaterials { get; set; } = Array.Empty<Material>();
+
+        public Material sharedMaterial => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(m_block);
 
