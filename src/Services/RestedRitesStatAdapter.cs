@@ -118,7 +118,7 @@ public static class RestedRitesStatAdapter
             FeedbackManager.TriggerBloodboundStrike(ctx.Hit.m_point);
         }
 
-        // High Stamina: 4pc Plains Tribe Bash Bonus
+        // High Stamina: 4pc Plains Tribe Fire Bonus
         if (AttunementManager.HasActiveSetBonus(attacker, SetId.ThePlainsTribe, 4))
         {
             ctx.AddExtraDamageFromPhysical(DamageType.Fire, RestedRites.Configuration.ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value / 100f, "The Plains Tribe (4pc)");
