@@ -50,14 +50,14 @@ public static class AttunementManager
         // Scans comfort levels 1 to 24 and returns the first one where the slot gets a real share,
         // using 0.001 so that float noise does not count as a share. If no level qualifies, it
         // falls back to 24.
-        for (int c = 1; c <= 24; c++)
+        for (int c = 1; c <= PowerCalculator.MaxComfortLevels; c++)
         {
             if (PowerCalculator.GetSlotPercent(slotIndex, c) > 0.001f)
             {
                 return c;
             }
         }
-        return 24;
+        return PowerCalculator.MaxComfortLevels;
     }
 
     /// <summary>

@@ -76,14 +76,14 @@ namespace RestedRites.UI
             int activeCount = Math.Min(entries.Count, maxSlots);
 
             string setName = GetFirstActiveSetName(entries, activeCount);
-            // A set name is added only when two active entries share a set. The total of 4 in the
-            // text is fixed, not the number of unlocked slots.
+            // A set name is added only when two active entries share a set. The total in the text
+            // is the fixed slot count of 4, not the number of unlocked slots.
             string primaryText = setName != null
-                ? $"Comfort {comfort} • {activeCount}/4 Rites Active • {setName}"
-                : $"Comfort {comfort} • {activeCount}/4 Rites Active";
+                ? $"Comfort {comfort} • {activeCount}/{PowerCalculator.MaxSlots} Rites Active • {setName}"
+                : $"Comfort {comfort} • {activeCount}/{PowerCalculator.MaxSlots} Rites Active";
 
-            var pips = new List<Core.HubPortalPip>(4);
-            for (int i = 0; i < 4; i++)
+            var pips = new List<Core.HubPortalPip>(PowerCalculator.MaxSlots);
+            for (int i = 0; i < PowerCalculator.MaxSlots; i++)
             {
                 bool isActive = i < entries.Count && i < activeCount;
                 string label = $"Slot {i + 1}";
@@ -202,7 +202,7 @@ namespace RestedRites.UI
             {
                 Id = "ReservoirSlots",
                 Label = "Unlocked Rite Slots",
-                Value = $"{maxSlots} / 4",
+                Value = $"{maxSlots} / {PowerCalculator.MaxSlots}",
                 ToneKey = maxSlots > 0 ? "positive" : "muted"
             });
 
@@ -361,7 +361,7 @@ namespace RestedRites.UI
                 Id = "AttunedRiteOrderCard",
                 Title = "Attuned Rite Order",
                 Subtitle = "Reorder attuned rites between slots (Shift+E an Item Stand to attune new trophies)",
-                HeaderBadge = $"{entries.Count} / 4 Attuned",
+                HeaderBadge = $"{entries.Count} / {AttunementManager.MaxStoredTrophies} Attuned",
             };
 
             // Only the buttons depend on canReorder; the slot cards are shown either way.
@@ -372,7 +372,7 @@ namespace RestedRites.UI
 
             // Always four slot cards. Filled cards follow the entry order, and empty cards fill
             // the rest.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < PowerCalculator.MaxSlots; i++)
             {
                 // A copy made on each pass, because a for-loop variable is shared by all its
                 // closures; without it, every button would see the final value of i.
