@@ -383,7 +383,7 @@ namespace RestedRites.Configuration
             // The attributes object travels in the description's tags array. Order ranks the entry
             // within its category, Category is always the same string as the file section, and
             // IsAdminOnly carries the flag passed by the caller, which defaults to false.
-            var manualOrder = new ConfigurationManagerAttributes
+            var attributes = new ConfigurationManagerAttributes
             {
                 Order = order,
                 Category = section,
@@ -393,7 +393,7 @@ namespace RestedRites.Configuration
             // carries a range or list constraint. T is inferred from defaultValue, so a float
             // property needs an f-suffixed default, otherwise the call returns a
             // ConfigEntry<double> that cannot be assigned to it.
-            var desc = new ConfigDescription(description, acceptableValues, new object[] { manualOrder });
+            var desc = new ConfigDescription(description, acceptableValues, new object[] { attributes });
             // BepInEx identifies an entry by section plus key. Binding returns the value already
             // saved under that pair, or defaultValue if none exists. Renaming either string
             // therefore makes the setting fall back to its default instead of reading what was

@@ -116,9 +116,9 @@ namespace RestedRites.Rites
                 // The scaled magnitude divides the configured cooldown, so a stronger rite shows a
                 // shorter cooldown: a 60 s cooldown with magnitude 2 shows 30s. At or below 0.01
                 // the raw cooldown is shown, which avoids dividing by zero or a near-zero value.
-                float practical = baseMag > 0.01f ? (cd / baseMag) : cd;
+                float effectiveCooldown = baseMag > 0.01f ? (cd / baseMag) : cd;
                 float mitigation = ModConfig.SeekerSoldier_DamageMitigation.Value;
-                return $"-{mitigation:0}% Damage on First Hit ({practical:F0}s CD)";
+                return $"-{mitigation:0}% Damage on First Hit ({effectiveCooldown:F0}s CD)";
             }
             if (Id == TrophyId.Abomination)
             {
@@ -136,8 +136,8 @@ namespace RestedRites.Rites
                 // Jump bonus grows in proportion to how much of the fall cap the scaled magnitude
                 // reaches. For example, with cap 90, jump height 30 and magnitude 45, the text
                 // shows +15% Jump Height.
-                float jumpSteps = ModConfig.Wraith_JumpHeight.Value * (mag / fallCap);
-                return $"-{mag:0}% Fall Damage & +{jumpSteps:0}% Jump Height";
+                float jumpBonus = ModConfig.Wraith_JumpHeight.Value * (mag / fallCap);
+                return $"-{mag:0}% Fall Damage & +{jumpBonus:0}% Jump Height";
             }
             if (Id == TrophyId.Growth)
             {
@@ -188,8 +188,8 @@ namespace RestedRites.Rites
             }
             if (Id == TrophyId.Abomination)
             {
-                float mitigation = ModConfig.Abomination_DurationBonusPercent.Value;
-                return $"+{mitigation:0.#}% Rested Duration";
+                float durationBonus = ModConfig.Abomination_DurationBonusPercent.Value;
+                return $"+{durationBonus:0.#}% Rested Duration";
             }
             if (Id == TrophyId.Wraith)
             {

@@ -427,23 +427,23 @@ public static class AttunementManager
                     // requirement in grey.
                     if (set.TwoPieceBonus != null)
                     {
-                        string pStr = count >= 2 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 2]</color>";
+                        string status = count >= 2 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 2]</color>";
                         string hexColor = count >= 2 ? "#80FF80" : "#A0A0A0";
-                        sb.Append($"\n   <color={hexColor}>(2) {set.TwoPieceBonus} {pStr}</color>");
+                        sb.Append($"\n   <color={hexColor}>(2) {set.TwoPieceBonus} {status}</color>");
                     }
 
                     if (set.ThreePieceBonus != null)
                     {
-                        string pStr = count >= 3 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 3]</color>";
+                        string status = count >= 3 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 3]</color>";
                         string hexColor = count >= 3 ? "#80FF80" : "#A0A0A0";
-                        sb.Append($"\n   <color={hexColor}>(3) {set.ThreePieceBonus} {pStr}</color>");
+                        sb.Append($"\n   <color={hexColor}>(3) {set.ThreePieceBonus} {status}</color>");
                     }
 
                     if (set.FourPieceBonus != null)
                     {
-                        string pStr = count >= 4 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 4]</color>";
+                        string status = count >= 4 ? "<color=#80FF80>[ACTIVE]</color>" : "<color=#A0A0A0>[Requires 4]</color>";
                         string hexColor = count >= 4 ? "#80FF80" : "#A0A0A0";
-                        sb.Append($"\n   <color={hexColor}>(4) {set.FourPieceBonus} {pStr}</color>");
+                        sb.Append($"\n   <color={hexColor}>(4) {set.FourPieceBonus} {status}</color>");
                     }
                 }
             }

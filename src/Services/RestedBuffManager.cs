@@ -97,9 +97,9 @@ namespace RestedRites.Services
                     continue;
                 }
 
-                foreach (var kvp2 in tiers)
+                foreach (var other in tiers)
                 {
-                    if (kvp2.Key > kvp.Key && kvp2.Value.ExpiresAt >= kvp.Value.ExpiresAt && kvp2.Value.ExpiresAt > now)
+                    if (other.Key > kvp.Key && other.Value.ExpiresAt >= kvp.Value.ExpiresAt && other.Value.ExpiresAt > now)
                     {
                         keysToRemove.Add(kvp.Key);
                         break;
@@ -153,8 +153,8 @@ namespace RestedRites.Services
                 if (RiteDatabase.TryGetRite(activeEntries[i].PrefabName, out TrophyRite rite) && rite.Id == TrophyId.Abomination)
                 {
                     float power = PowerCalculator.CalculatePower(rite.BaseMagnitude, comfortLevel, i);
-                    float extraSeconds = Math.Max(0, power * 0.01f);
-                    return 1f / (1f + extraSeconds);
+                    float durationBonus = Math.Max(0, power * 0.01f);
+                    return 1f / (1f + durationBonus);
                 }
             }
             return 1f;
