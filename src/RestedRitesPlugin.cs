@@ -13,6 +13,7 @@ using RestedRites.Configuration;
 using RestedRites.Rites;
 using RestedRites.Services;
 using RestedRites.Patches;
+using RestedRites.UI;
 using System.Runtime.CompilerServices;
 using VikingLib.UI.Hub;
 
@@ -58,7 +59,7 @@ namespace RestedRites
             RestedRitesStatAdapter.Init();
 
             // 4. Register Viking Lib unified Hub Tab
-            VikingHubRegistry.RegisterTab(new RestedRites.UI.RitesHubTab());
+            VikingHubRegistry.RegisterTab(new RitesHubTab());
 
             // 5. Patch classes dynamically using standard Harmony
             _harmony = new Harmony(ModGuid);

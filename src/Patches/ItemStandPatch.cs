@@ -142,13 +142,13 @@ namespace RestedRites.Patches
         public static bool Interact_Prefix(ItemStand __instance, Humanoid user, bool hold, bool alt)
         {
             // Hold presses pass through to the game, so holding use still takes the item.
-            if (!ModConfig.ModEnabled.Value || __instance == null || hold == true)
+            if (!ModConfig.ModEnabled.Value || __instance == null || hold)
             {
                 return true;
             }
 
             // Attune when either Shift key is held or the alt interaction is used
-            bool isShift = UnityEngine.Input.GetKey(UnityEngine.KeyCode.LeftShift) || UnityEngine.Input.GetKey(UnityEngine.KeyCode.RightShift);
+            bool isShift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
 
             if (!alt && !isShift)
             {

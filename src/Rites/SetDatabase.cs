@@ -8,6 +8,7 @@
  * calls with the character's position.
  */
 using System.Collections.Generic;
+using RestedRites.Configuration;
 using UnityEngine;
 using VikingLib.Stats;
 
@@ -90,22 +91,22 @@ namespace RestedRites.Rites
                 SetId.PioneersOfTheWilds,
                 "Pioneers of the Wilds",
                 new[] { TrophyId.Boar, TrophyId.Deer, TrophyId.Neck, TrophyId.Hare },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Pioneers_2pc_SprintEfficiency.Value:0}% Sprint Stamina Efficiency when carry weight is below {RestedRites.Configuration.ModConfig.Set_Pioneers_2pc_WeightThreshold.Value:0}%",
+                () => $"+{ModConfig.Set_Pioneers_2pc_SprintEfficiency.Value:0}% Sprint Stamina Efficiency when carry weight is below {ModConfig.Set_Pioneers_2pc_WeightThreshold.Value:0}%",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.SprintEfficiency, RestedRites.Configuration.ModConfig.Set_Pioneers_2pc_SprintEfficiency.Value * 0.01f, "Pioneers of the Wilds (2pc)", 
-                        c => c is Player p && p.GetInventory().GetTotalWeight() < p.GetMaxCarryWeight() * (RestedRites.Configuration.ModConfig.Set_Pioneers_2pc_WeightThreshold.Value * 0.01f), owner)
+                    StatModifier.Increased(CharacterStats.SprintEfficiency, ModConfig.Set_Pioneers_2pc_SprintEfficiency.Value * 0.01f, "Pioneers of the Wilds (2pc)", 
+                        c => c is Player p && p.GetInventory().GetTotalWeight() < p.GetMaxCarryWeight() * (ModConfig.Set_Pioneers_2pc_WeightThreshold.Value * 0.01f), owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Pioneers_3pc_ForagingYield.Value:0}% Double gather & drop roll yield",
+                () => $"+{ModConfig.Set_Pioneers_3pc_ForagingYield.Value:0}% Double gather & drop roll yield",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.ForagingYield, RestedRites.Configuration.ModConfig.Set_Pioneers_3pc_ForagingYield.Value * 0.01f, "Pioneers of the Wilds (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.ForagingYield, ModConfig.Set_Pioneers_3pc_ForagingYield.Value * 0.01f, "Pioneers of the Wilds (3pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Pioneers_4pc_MoveSpeed.Value:0}% Movement Speed",
+                () => $"+{ModConfig.Set_Pioneers_4pc_MoveSpeed.Value:0}% Movement Speed",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.JogSpeed, RestedRites.Configuration.ModConfig.Set_Pioneers_4pc_MoveSpeed.Value * 0.01f, "Pioneers of the Wilds (4pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.RunSpeed, RestedRites.Configuration.ModConfig.Set_Pioneers_4pc_MoveSpeed.Value * 0.01f, "Pioneers of the Wilds (4pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.JogSpeed, ModConfig.Set_Pioneers_4pc_MoveSpeed.Value * 0.01f, "Pioneers of the Wilds (4pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.RunSpeed, ModConfig.Set_Pioneers_4pc_MoveSpeed.Value * 0.01f, "Pioneers of the Wilds (4pc)", null, owner)
                 }
             ));
 
@@ -114,21 +115,21 @@ namespace RestedRites.Rites
                 SetId.TheRestlessBarrow,
                 "The Restless Barrow",
                 new[] { TrophyId.Skeleton, TrophyId.RancidRemains, TrophyId.Ghost, TrophyId.Wraith },
-                () => $"-{RestedRites.Configuration.ModConfig.Set_RestlessBarrow_2pc_PierceResistance.Value:0}% Piercing damage taken",
+                () => $"-{ModConfig.Set_RestlessBarrow_2pc_PierceResistance.Value:0}% Piercing damage taken",
                 (player, owner) => new[]
                 {
-                    StatModifier.Multiplier(CharacterStats.ResistancePiercing, Mathf.Max(0f, 1f - RestedRites.Configuration.ModConfig.Set_RestlessBarrow_2pc_PierceResistance.Value * 0.01f), "The Restless Barrow (2pc)", null, owner)
+                    StatModifier.Multiplier(CharacterStats.ResistancePiercing, Mathf.Max(0f, 1f - ModConfig.Set_RestlessBarrow_2pc_PierceResistance.Value * 0.01f), "The Restless Barrow (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_RestlessBarrow_3pc_SneakMultiplier.Value:0.#}x Sneak attack damage multiplier",
+                () => $"+{ModConfig.Set_RestlessBarrow_3pc_SneakMultiplier.Value:0.#}x Sneak attack damage multiplier",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamageSneak, RestedRites.Configuration.ModConfig.Set_RestlessBarrow_3pc_SneakMultiplier.Value, "The Restless Barrow (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamageSneak, ModConfig.Set_RestlessBarrow_3pc_SneakMultiplier.Value, "The Restless Barrow (3pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_RestlessBarrow_4pc_CrouchSpeed.Value:0}% Sneak movement speed & +{RestedRites.Configuration.ModConfig.Set_RestlessBarrow_4pc_SneakEfficiency.Value:0}% Sneak Stamina Efficiency",
+                () => $"+{ModConfig.Set_RestlessBarrow_4pc_CrouchSpeed.Value:0}% Sneak movement speed & +{ModConfig.Set_RestlessBarrow_4pc_SneakEfficiency.Value:0}% Sneak Stamina Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.CrouchSpeed, RestedRites.Configuration.ModConfig.Set_RestlessBarrow_4pc_CrouchSpeed.Value * 0.01f, "The Restless Barrow (4pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.SneakEfficiency, RestedRites.Configuration.ModConfig.Set_RestlessBarrow_4pc_SneakEfficiency.Value * 0.01f, "The Restless Barrow (4pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.CrouchSpeed, ModConfig.Set_RestlessBarrow_4pc_CrouchSpeed.Value * 0.01f, "The Restless Barrow (4pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.SneakEfficiency, ModConfig.Set_RestlessBarrow_4pc_SneakEfficiency.Value * 0.01f, "The Restless Barrow (4pc)", null, owner)
                 }
             ));
 
@@ -137,21 +138,21 @@ namespace RestedRites.Rites
                 SetId.TheEarthshakers,
                 "The Earthshakers",
                 new[] { TrophyId.Troll, TrophyId.StoneGolem, TrophyId.Morgen, TrophyId.JotunnWarrior },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Earthshakers_2pc_PickaxeDamage.Value:0}% Pickaxe damage to rocks, ore deposits, and barriers",
+                () => $"+{ModConfig.Set_Earthshakers_2pc_PickaxeDamage.Value:0}% Pickaxe damage to rocks, ore deposits, and barriers",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamagePickaxe, RestedRites.Configuration.ModConfig.Set_Earthshakers_2pc_PickaxeDamage.Value * 0.01f, "The Earthshakers (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamagePickaxe, ModConfig.Set_Earthshakers_2pc_PickaxeDamage.Value * 0.01f, "The Earthshakers (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Earthshakers_3pc_Knockback.Value:0}% Knockback force dealt & +{RestedRites.Configuration.ModConfig.Set_Earthshakers_3pc_StaggerDamage.Value:0}% stagger power",
+                () => $"+{ModConfig.Set_Earthshakers_3pc_Knockback.Value:0}% Knockback force dealt & +{ModConfig.Set_Earthshakers_3pc_StaggerDamage.Value:0}% stagger power",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.KnockbackDealt, RestedRites.Configuration.ModConfig.Set_Earthshakers_3pc_Knockback.Value * 0.01f, "The Earthshakers (3pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.StaggerDamage, RestedRites.Configuration.ModConfig.Set_Earthshakers_3pc_StaggerDamage.Value * 0.01f, "The Earthshakers (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.KnockbackDealt, ModConfig.Set_Earthshakers_3pc_Knockback.Value * 0.01f, "The Earthshakers (3pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.StaggerDamage, ModConfig.Set_Earthshakers_3pc_StaggerDamage.Value * 0.01f, "The Earthshakers (3pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Earthshakers_4pc_CleaveEfficiency.Value:0}% Multi-target cleave damage efficiency",
+                () => $"+{ModConfig.Set_Earthshakers_4pc_CleaveEfficiency.Value:0}% Multi-target cleave damage efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.CleaveEfficiency, RestedRites.Configuration.ModConfig.Set_Earthshakers_4pc_CleaveEfficiency.Value * 0.01f, "The Earthshakers (4pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.CleaveEfficiency, ModConfig.Set_Earthshakers_4pc_CleaveEfficiency.Value * 0.01f, "The Earthshakers (4pc)", null, owner)
                 }
             ));
 
@@ -160,18 +161,18 @@ namespace RestedRites.Rites
                 SetId.ThePlainsTribe,
                 "The Plains Tribe",
                 new[] { TrophyId.Fuling, TrophyId.Surtling, TrophyId.Wolf, TrophyId.Growth },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_PlainsTribe_2pc_DamageVsAfflicted.Value:0}% Damage vs tarred, slowed, or staggered enemies",
+                () => $"+{ModConfig.Set_PlainsTribe_2pc_DamageVsAfflicted.Value:0}% Damage vs tarred, slowed, or staggered enemies",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamageAgainstAfflicted, RestedRites.Configuration.ModConfig.Set_PlainsTribe_2pc_DamageVsAfflicted.Value * 0.01f, "The Plains Tribe (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamageAgainstAfflicted, ModConfig.Set_PlainsTribe_2pc_DamageVsAfflicted.Value * 0.01f, "The Plains Tribe (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_PlainsTribe_3pc_MaxStamina.Value:0} Max Stamina & +{RestedRites.Configuration.ModConfig.Set_PlainsTribe_3pc_DodgeEfficiency.Value:0}% Dodge Stamina Efficiency",
+                () => $"+{ModConfig.Set_PlainsTribe_3pc_MaxStamina.Value:0} Max Stamina & +{ModConfig.Set_PlainsTribe_3pc_DodgeEfficiency.Value:0}% Dodge Stamina Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Flat(CharacterStats.MaxStamina, RestedRites.Configuration.ModConfig.Set_PlainsTribe_3pc_MaxStamina.Value, "The Plains Tribe (3pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.DodgeEfficiency, RestedRites.Configuration.ModConfig.Set_PlainsTribe_3pc_DodgeEfficiency.Value * 0.01f, "The Plains Tribe (3pc)", null, owner)
+                    StatModifier.Flat(CharacterStats.MaxStamina, ModConfig.Set_PlainsTribe_3pc_MaxStamina.Value, "The Plains Tribe (3pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.DodgeEfficiency, ModConfig.Set_PlainsTribe_3pc_DodgeEfficiency.Value * 0.01f, "The Plains Tribe (3pc)", null, owner)
                 },
-                () => $"Adds +{RestedRites.Configuration.ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value:0}% Fire damage to all physical damage dealt",
+                () => $"Adds +{ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value:0}% Fire damage to all physical damage dealt",
                 null
             ));
 
@@ -180,22 +181,22 @@ namespace RestedRites.Rites
                 SetId.BeastmastersOfTheHearth,
                 "Beastmasters of the Hearth",
                 new[] { TrophyId.Lox, TrophyId.Asksvin, TrophyId.Bear, TrophyId.Moose },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Beastmasters_2pc_StillStaminaRegen.Value:0}% Stamina regeneration while standing completely still",
+                () => $"+{ModConfig.Set_Beastmasters_2pc_StillStaminaRegen.Value:0}% Stamina regeneration while standing completely still",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.StaminaRegen, RestedRites.Configuration.ModConfig.Set_Beastmasters_2pc_StillStaminaRegen.Value * 0.01f, "Beastmasters of the Hearth (2pc)", c => c.GetVelocity().sqrMagnitude < 0.05f, owner)
+                    StatModifier.Increased(CharacterStats.StaminaRegen, ModConfig.Set_Beastmasters_2pc_StillStaminaRegen.Value * 0.01f, "Beastmasters of the Hearth (2pc)", c => c.GetVelocity().sqrMagnitude < 0.05f, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Beastmasters_3pc_CartEfficiency.Value:0}% Cart Cargo Efficiency & +{RestedRites.Configuration.ModConfig.Set_Beastmasters_3pc_ToolEfficiency.Value:0}% Tool Stamina Efficiency",
+                () => $"+{ModConfig.Set_Beastmasters_3pc_CartEfficiency.Value:0}% Cart Cargo Efficiency & +{ModConfig.Set_Beastmasters_3pc_ToolEfficiency.Value:0}% Tool Stamina Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.CartWeightEfficiency, RestedRites.Configuration.ModConfig.Set_Beastmasters_3pc_CartEfficiency.Value * 0.01f, "Beastmasters of the Hearth (3pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.ToolStaminaEfficiency, RestedRites.Configuration.ModConfig.Set_Beastmasters_3pc_ToolEfficiency.Value * 0.01f, "Beastmasters of the Hearth (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.CartWeightEfficiency, ModConfig.Set_Beastmasters_3pc_CartEfficiency.Value * 0.01f, "Beastmasters of the Hearth (3pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.ToolStaminaEfficiency, ModConfig.Set_Beastmasters_3pc_ToolEfficiency.Value * 0.01f, "Beastmasters of the Hearth (3pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Beastmasters_4pc_MountEfficiency.Value:0}% Mount Stamina Efficiency and +{RestedRites.Configuration.ModConfig.Set_Beastmasters_4pc_MountSpeed.Value:0}% Mount Speed",
+                () => $"+{ModConfig.Set_Beastmasters_4pc_MountEfficiency.Value:0}% Mount Stamina Efficiency and +{ModConfig.Set_Beastmasters_4pc_MountSpeed.Value:0}% Mount Speed",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.RidingStaminaEfficiency, RestedRites.Configuration.ModConfig.Set_Beastmasters_4pc_MountEfficiency.Value * 0.01f, "Beastmasters of the Hearth (4pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.RidingSpeed, RestedRites.Configuration.ModConfig.Set_Beastmasters_4pc_MountSpeed.Value * 0.01f, "Beastmasters of the Hearth (4pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.RidingStaminaEfficiency, ModConfig.Set_Beastmasters_4pc_MountEfficiency.Value * 0.01f, "Beastmasters of the Hearth (4pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.RidingSpeed, ModConfig.Set_Beastmasters_4pc_MountSpeed.Value * 0.01f, "Beastmasters of the Hearth (4pc)", null, owner)
                 }
             ));
 
@@ -204,21 +205,21 @@ namespace RestedRites.Rites
                 SetId.WeaversOfEitr,
                 "Weavers of Eitr",
                 new[] { TrophyId.Cultist, TrophyId.Gjall, TrophyId.FallenValkyrie, TrophyId.JotunnWitch },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_2pc_EitrRegen.Value:0}% Eitr regeneration & +{RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_2pc_SpellEfficiency.Value:0}% Spell Eitr Efficiency",
+                () => $"+{ModConfig.Set_WeaversOfEitr_2pc_EitrRegen.Value:0}% Eitr regeneration & +{ModConfig.Set_WeaversOfEitr_2pc_SpellEfficiency.Value:0}% Spell Eitr Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.EitrRegen, RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_2pc_EitrRegen.Value * 0.01f, "Weavers of Eitr (2pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.AttackEitrEfficiency, RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_2pc_SpellEfficiency.Value * 0.01f, "Weavers of Eitr (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.EitrRegen, ModConfig.Set_WeaversOfEitr_2pc_EitrRegen.Value * 0.01f, "Weavers of Eitr (2pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.AttackEitrEfficiency, ModConfig.Set_WeaversOfEitr_2pc_SpellEfficiency.Value * 0.01f, "Weavers of Eitr (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_3pc_MaxEitr.Value:0} Max Eitr",
+                () => $"+{ModConfig.Set_WeaversOfEitr_3pc_MaxEitr.Value:0} Max Eitr",
                 (player, owner) => new[]
                 {
-                    StatModifier.Flat(CharacterStats.MaxEitr, RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_3pc_MaxEitr.Value, "Weavers of Eitr (3pc)", null, owner)
+                    StatModifier.Flat(CharacterStats.MaxEitr, ModConfig.Set_WeaversOfEitr_3pc_MaxEitr.Value, "Weavers of Eitr (3pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_4pc_SpellEfficiency.Value:0}% Spell Eitr Efficiency",
+                () => $"+{ModConfig.Set_WeaversOfEitr_4pc_SpellEfficiency.Value:0}% Spell Eitr Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.AttackEitrEfficiency, RestedRites.Configuration.ModConfig.Set_WeaversOfEitr_4pc_SpellEfficiency.Value * 0.01f, "Weavers of Eitr (4pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.AttackEitrEfficiency, ModConfig.Set_WeaversOfEitr_4pc_SpellEfficiency.Value * 0.01f, "Weavers of Eitr (4pc)", null, owner)
                 }
             ));
 
@@ -227,15 +228,15 @@ namespace RestedRites.Rites
                 SetId.ChildrenOfTheForest,
                 "Children of the Forest",
                 new[] { TrophyId.Greydwarf, TrophyId.GreydwarfBrute, TrophyId.GreydwarfShaman },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_2pc_WoodYield.Value:0}% Wood yield from trees",
+                () => $"+{ModConfig.Set_ChildrenOfForest_2pc_WoodYield.Value:0}% Wood yield from trees",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.WoodcuttingYield, RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_2pc_WoodYield.Value * 0.01f, "Children of the Forest (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.WoodcuttingYield, ModConfig.Set_ChildrenOfForest_2pc_WoodYield.Value * 0.01f, "Children of the Forest (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_3pc_HealthRegen.Value:0}% Health regeneration within {RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_3pc_TreeRadius.Value:0}m of any tree",
+                () => $"+{ModConfig.Set_ChildrenOfForest_3pc_HealthRegen.Value:0}% Health regeneration within {ModConfig.Set_ChildrenOfForest_3pc_TreeRadius.Value:0}m of any tree",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.HealthRegen, RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_3pc_HealthRegen.Value * 0.01f, "Children of the Forest (3pc)", c => IsNearTree(c.transform.position, RestedRites.Configuration.ModConfig.Set_ChildrenOfForest_3pc_TreeRadius.Value), owner)
+                    StatModifier.Increased(CharacterStats.HealthRegen, ModConfig.Set_ChildrenOfForest_3pc_HealthRegen.Value * 0.01f, "Children of the Forest (3pc)", c => IsNearTree(c.transform.position, ModConfig.Set_ChildrenOfForest_3pc_TreeRadius.Value), owner)
                 },
                 null, null
             ));
@@ -245,9 +246,9 @@ namespace RestedRites.Rites
                 SetId.TheDraugrRevenants,
                 "The Draugr Revenants",
                 new[] { TrophyId.Draugr, TrophyId.DraugrElite, TrophyId.Vile },
-                () => $"Landing a sneak attack grants +{RestedRites.Configuration.ModConfig.Set_DraugrRevenants_2pc_AttackSpeed.Value:0}% Attack Speed and -{RestedRites.Configuration.ModConfig.Set_DraugrRevenants_2pc_PhysicalReduction.Value:0}% Physical damage taken for {RestedRites.Configuration.ModConfig.Set_DraugrRevenants_2pc_Duration.Value:0}s",
+                () => $"Landing a sneak attack grants +{ModConfig.Set_DraugrRevenants_2pc_AttackSpeed.Value:0}% Attack Speed and -{ModConfig.Set_DraugrRevenants_2pc_PhysicalReduction.Value:0}% Physical damage taken for {ModConfig.Set_DraugrRevenants_2pc_Duration.Value:0}s",
                 null,
-                () => $"{Mathf.Max(0f, (1f - RestedRites.Configuration.ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value / (RestedRites.Configuration.ModConfig.Vile_CooldownSeconds.Value > 0.01f ? RestedRites.Configuration.ModConfig.Vile_CooldownSeconds.Value : 600f)) * 100f):0}% Cooldown reduction on Last Stand (down to {RestedRites.Configuration.ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value / 60f:0.#}m) & restores full stamina",
+                () => $"{Mathf.Max(0f, (1f - ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value / (ModConfig.Vile_CooldownSeconds.Value > 0.01f ? ModConfig.Vile_CooldownSeconds.Value : 600f)) * 100f):0}% Cooldown reduction on Last Stand (down to {ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value / 60f:0.#}m) & restores full stamina",
                 null, null, null
             ));
 
@@ -256,13 +257,13 @@ namespace RestedRites.Rites
                 SetId.TheGelatinousHorde,
                 "The Gelatinous Horde",
                 new[] { TrophyId.Blob, TrophyId.FrostBlob, TrophyId.LavaBlob },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_GelatinousHorde_2pc_JumpHeight.Value:0}% Jump height & -{RestedRites.Configuration.ModConfig.Set_GelatinousHorde_2pc_FallResistance.Value:0}% fall damage",
+                () => $"+{ModConfig.Set_GelatinousHorde_2pc_JumpHeight.Value:0}% Jump height & -{ModConfig.Set_GelatinousHorde_2pc_FallResistance.Value:0}% fall damage",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.JumpHeight, RestedRites.Configuration.ModConfig.Set_GelatinousHorde_2pc_JumpHeight.Value * 0.01f, "The Gelatinous Horde (2pc)", null, owner),
-                    StatModifier.Multiplier(CharacterStats.ResistanceFall, Mathf.Max(0f, 1f - RestedRites.Configuration.ModConfig.Set_GelatinousHorde_2pc_FallResistance.Value * 0.01f), "The Gelatinous Horde (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.JumpHeight, ModConfig.Set_GelatinousHorde_2pc_JumpHeight.Value * 0.01f, "The Gelatinous Horde (2pc)", null, owner),
+                    StatModifier.Multiplier(CharacterStats.ResistanceFall, Mathf.Max(0f, 1f - ModConfig.Set_GelatinousHorde_2pc_FallResistance.Value * 0.01f), "The Gelatinous Horde (2pc)", null, owner)
                 },
-                () => $"Slime Splash: Melee hits suffered emit slime chilling attackers ({RestedRites.Configuration.ModConfig.Set_GelatinousHorde_3pc_ChillDuration.Value:0}s)",
+                () => $"Slime Splash: Melee hits suffered emit slime chilling attackers ({ModConfig.Set_GelatinousHorde_3pc_ChillDuration.Value:0}s)",
                 null, null, null
             ));
 
@@ -271,12 +272,12 @@ namespace RestedRites.Rites
                 SetId.TheBloodbound,
                 "The Bloodbound",
                 new[] { TrophyId.Bat, TrophyId.Leech, TrophyId.CharredWarrior },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Bloodbound_2pc_StaminaOnKill.Value:0} Stamina restored on kill",
+                () => $"+{ModConfig.Set_Bloodbound_2pc_StaminaOnKill.Value:0} Stamina restored on kill",
                 (player, owner) => new[]
                 {
-                    StatModifier.Flat(CharacterStats.StaminaOnKill, RestedRites.Configuration.ModConfig.Set_Bloodbound_2pc_StaminaOnKill.Value, "The Bloodbound (2pc)", null, owner)
+                    StatModifier.Flat(CharacterStats.StaminaOnKill, ModConfig.Set_Bloodbound_2pc_StaminaOnKill.Value, "The Bloodbound (2pc)", null, owner)
                 },
-                () => $"{RestedRites.Configuration.ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value:0.#}x Damage on your next attack after killing an enemy",
+                () => $"{ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value:0.#}x Damage on your next attack after killing an enemy",
                 null, null, null
             ));
 
@@ -285,12 +286,12 @@ namespace RestedRites.Rites
                 SetId.TheHiveChitin,
                 "The Hive Chitin",
                 new[] { TrophyId.Seeker, TrophyId.SeekerSoldier, TrophyId.Tick },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_HiveChitin_2pc_BaseArmor.Value:0} Base Armor",
+                () => $"+{ModConfig.Set_HiveChitin_2pc_BaseArmor.Value:0} Base Armor",
                 (player, owner) => new[]
                 {
-                    StatModifier.Flat(CharacterStats.BodyArmor, RestedRites.Configuration.ModConfig.Set_HiveChitin_2pc_BaseArmor.Value, "The Hive Chitin (2pc)", null, owner)
+                    StatModifier.Flat(CharacterStats.BodyArmor, ModConfig.Set_HiveChitin_2pc_BaseArmor.Value, "The Hive Chitin (2pc)", null, owner)
                 },
-                () => $"Carapace Counter: Reflect {RestedRites.Configuration.ModConfig.Set_HiveChitin_3pc_ReflectPercent.Value:0}% damage when Carapace Ward triggers",
+                () => $"Carapace Counter: Reflect {ModConfig.Set_HiveChitin_3pc_ReflectPercent.Value:0}% damage when Carapace Ward triggers",
                 null, null, null
             ));
 
@@ -299,16 +300,16 @@ namespace RestedRites.Rites
                 SetId.UndergroundDelvers,
                 "Underground Delvers",
                 new[] { TrophyId.Dvergr, TrophyId.Mole, TrophyId.Barka },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_2pc_DurabilityEfficiency.Value:0}% Tool and Weapon Durability Efficiency",
+                () => $"+{ModConfig.Set_UndergroundDelvers_2pc_DurabilityEfficiency.Value:0}% Tool and Weapon Durability Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DurabilityEfficiency, RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_2pc_DurabilityEfficiency.Value * 0.01f, "Underground Delvers (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DurabilityEfficiency, ModConfig.Set_UndergroundDelvers_2pc_DurabilityEfficiency.Value * 0.01f, "Underground Delvers (2pc)", null, owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_3pc_MiningYield.Value:0}% Mining yield & +{RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_3pc_CryptArmor.Value:0} Armor in caves and crypts",
+                () => $"+{ModConfig.Set_UndergroundDelvers_3pc_MiningYield.Value:0}% Mining yield & +{ModConfig.Set_UndergroundDelvers_3pc_CryptArmor.Value:0} Armor in caves and crypts",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.MiningYield, RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_3pc_MiningYield.Value * 0.01f, "Underground Delvers (3pc)", null, owner),
-                    StatModifier.Flat(CharacterStats.BodyArmor, RestedRites.Configuration.ModConfig.Set_UndergroundDelvers_3pc_CryptArmor.Value, "Underground Delvers (3pc)", c => c is Player p && p.InInterior(), owner)
+                    StatModifier.Increased(CharacterStats.MiningYield, ModConfig.Set_UndergroundDelvers_3pc_MiningYield.Value * 0.01f, "Underground Delvers (3pc)", null, owner),
+                    StatModifier.Flat(CharacterStats.BodyArmor, ModConfig.Set_UndergroundDelvers_3pc_CryptArmor.Value, "Underground Delvers (3pc)", c => c is Player p && p.InInterior(), owner)
                 },
                 null, null
             ));
@@ -318,17 +319,17 @@ namespace RestedRites.Rites
                 SetId.TidecallersOfTheAbyss,
                 "Tidecallers of the Abyss",
                 new[] { TrophyId.Serpent, TrophyId.BonemawSerpent, TrophyId.Seal },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Tidecallers_2pc_SwimEfficiency.Value:0}% Swim Stamina Efficiency & +{RestedRites.Configuration.ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value:0}% damage reduction in water",
+                () => $"+{ModConfig.Set_Tidecallers_2pc_SwimEfficiency.Value:0}% Swim Stamina Efficiency & +{ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value:0}% damage reduction in water",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.SwimEfficiency, RestedRites.Configuration.ModConfig.Set_Tidecallers_2pc_SwimEfficiency.Value * 0.01f, "Tidecallers of the Abyss (2pc)", null, owner),
-                    StatModifier.Multiplier(CharacterStats.ResistancePhysical, Mathf.Max(0f, 1f - RestedRites.Configuration.ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value * 0.01f), "Tidecallers of the Abyss (2pc)", c => c.InWater(), owner),
-                    StatModifier.Multiplier(CharacterStats.ResistanceElemental, Mathf.Max(0f, 1f - RestedRites.Configuration.ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value * 0.01f), "Tidecallers of the Abyss (2pc)", c => c.InWater(), owner)
+                    StatModifier.Increased(CharacterStats.SwimEfficiency, ModConfig.Set_Tidecallers_2pc_SwimEfficiency.Value * 0.01f, "Tidecallers of the Abyss (2pc)", null, owner),
+                    StatModifier.Multiplier(CharacterStats.ResistancePhysical, Mathf.Max(0f, 1f - ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value * 0.01f), "Tidecallers of the Abyss (2pc)", c => c.InWater(), owner),
+                    StatModifier.Multiplier(CharacterStats.ResistanceElemental, Mathf.Max(0f, 1f - ModConfig.Set_Tidecallers_2pc_WaterDamageReduction.Value * 0.01f), "Tidecallers of the Abyss (2pc)", c => c.InWater(), owner)
                 },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_Tidecallers_3pc_ShipSailSpeed.Value:0}% Ship sailing speed",
+                () => $"+{ModConfig.Set_Tidecallers_3pc_ShipSailSpeed.Value:0}% Ship sailing speed",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.ShipSailSpeed, RestedRites.Configuration.ModConfig.Set_Tidecallers_3pc_ShipSailSpeed.Value * 0.01f, "Tidecallers of the Abyss (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.ShipSailSpeed, ModConfig.Set_Tidecallers_3pc_ShipSailSpeed.Value * 0.01f, "Tidecallers of the Abyss (3pc)", null, owner)
                 },
                 null, null
             ));
@@ -338,17 +339,17 @@ namespace RestedRites.Rites
                 SetId.WingsOfPrey,
                 "Wings of Prey",
                 new[] { TrophyId.Drake, TrophyId.Deathsquito, TrophyId.Volture },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_WingsOfPrey_2pc_PiercingDamage.Value:0}% Piercing damage & +{RestedRites.Configuration.ModConfig.Set_WingsOfPrey_2pc_BlockEfficiency.Value:0}% Shield Block & Bow Draw Stamina Efficiency",
+                () => $"+{ModConfig.Set_WingsOfPrey_2pc_PiercingDamage.Value:0}% Piercing damage & +{ModConfig.Set_WingsOfPrey_2pc_BlockEfficiency.Value:0}% Shield Block & Bow Draw Stamina Efficiency",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamagePiercing, RestedRites.Configuration.ModConfig.Set_WingsOfPrey_2pc_PiercingDamage.Value * 0.01f, "Wings of Prey (2pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.BlockStaminaEfficiency, RestedRites.Configuration.ModConfig.Set_WingsOfPrey_2pc_BlockEfficiency.Value * 0.01f, "Wings of Prey (2pc)", null, owner),
-                    StatModifier.Increased(CharacterStats.BowDrawStaminaEfficiency, RestedRites.Configuration.ModConfig.Set_WingsOfPrey_2pc_BowDrawEfficiency.Value * 0.01f, "Wings of Prey (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamagePiercing, ModConfig.Set_WingsOfPrey_2pc_PiercingDamage.Value * 0.01f, "Wings of Prey (2pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.BlockStaminaEfficiency, ModConfig.Set_WingsOfPrey_2pc_BlockEfficiency.Value * 0.01f, "Wings of Prey (2pc)", null, owner),
+                    StatModifier.Increased(CharacterStats.BowDrawStaminaEfficiency, ModConfig.Set_WingsOfPrey_2pc_BowDrawEfficiency.Value * 0.01f, "Wings of Prey (2pc)", null, owner)
                 },
-                () => $"Dive Bomb: Attacks from mid-air or elevation deal +{RestedRites.Configuration.ModConfig.Set_WingsOfPrey_3pc_AirborneDamage.Value:0}% damage",
+                () => $"Dive Bomb: Attacks from mid-air or elevation deal +{ModConfig.Set_WingsOfPrey_3pc_AirborneDamage.Value:0}% damage",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamageWhileAirborne, RestedRites.Configuration.ModConfig.Set_WingsOfPrey_3pc_AirborneDamage.Value * 0.01f, "Wings of Prey (3pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamageWhileAirborne, ModConfig.Set_WingsOfPrey_3pc_AirborneDamage.Value * 0.01f, "Wings of Prey (3pc)", null, owner)
                 },
                 null, null
             ));
@@ -358,10 +359,10 @@ namespace RestedRites.Rites
                 SetId.TheGoblinChieftains,
                 "The Goblin Chieftains",
                 new[] { TrophyId.FulingBerserker, TrophyId.FulingShaman },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_GoblinChieftains_2pc_StaminaOnStagger.Value:0} Stamina restored upon staggering an enemy",
+                () => $"+{ModConfig.Set_GoblinChieftains_2pc_StaminaOnStagger.Value:0} Stamina restored upon staggering an enemy",
                 (player, owner) => new[]
                 {
-                    StatModifier.Flat(CharacterStats.StaminaOnCauseStagger, RestedRites.Configuration.ModConfig.Set_GoblinChieftains_2pc_StaminaOnStagger.Value, "The Goblin Chieftains (2pc)", null, owner)
+                    StatModifier.Flat(CharacterStats.StaminaOnCauseStagger, ModConfig.Set_GoblinChieftains_2pc_StaminaOnStagger.Value, "The Goblin Chieftains (2pc)", null, owner)
                 },
                 null, null, null, null
             ));
@@ -371,10 +372,10 @@ namespace RestedRites.Rites
                 SetId.TheFenrisKin,
                 "The Fenris Kin",
                 new[] { TrophyId.Fenring, TrophyId.Ulv },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_FenrisKin_2pc_ComboFinisherDamage.Value:0}% Damage on the 3rd hit of weapon combo chains",
+                () => $"+{ModConfig.Set_FenrisKin_2pc_ComboFinisherDamage.Value:0}% Damage on the 3rd hit of weapon combo chains",
                 (player, owner) => new[]
                 {
-                    StatModifier.Increased(CharacterStats.DamageComboFinisher, RestedRites.Configuration.ModConfig.Set_FenrisKin_2pc_ComboFinisherDamage.Value * 0.01f, "The Fenris Kin (2pc)", null, owner)
+                    StatModifier.Increased(CharacterStats.DamageComboFinisher, ModConfig.Set_FenrisKin_2pc_ComboFinisherDamage.Value * 0.01f, "The Fenris Kin (2pc)", null, owner)
                 },
                 null, null, null, null
             ));
@@ -384,7 +385,7 @@ namespace RestedRites.Rites
                 SetId.TheCharredDuo,
                 "The Charred Duo",
                 new[] { TrophyId.CharredMarksman, TrophyId.CharredWarlock },
-                () => $"+{RestedRites.Configuration.ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value:0}% Damage dealt with elemental arrows",
+                () => $"+{ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value:0}% Damage dealt with elemental arrows",
                 null, null, null, null, null
             ));
         }

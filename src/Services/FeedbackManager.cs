@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
 using HarmonyLib;
-using Jotunn.Utils;
 using RestedRites.Configuration;
-using RestedRites.Services;
 using UnityEngine;
 
 namespace RestedRites.Services

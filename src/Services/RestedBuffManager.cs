@@ -395,12 +395,12 @@ namespace RestedRites.Services
             foreach (string part in parts)
             {
                 string[] kv = part.Split(':');
-                if (kv.Length >= 2 && int.TryParse(kv[0], out int comfort) && float.TryParse(kv[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float remaining))
+                if (kv.Length >= 2 && int.TryParse(kv[0], out int comfort) && float.TryParse(kv[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float remaining))
                 {
                     if (remaining > 0f)
                     {
                         float originalDur = remaining;
-                        if (kv.Length >= 3 && float.TryParse(kv[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float storedOriginalDur))
+                        if (kv.Length >= 3 && float.TryParse(kv[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float storedOriginalDur))
                         {
                             originalDur = Math.Max(originalDur, storedOriginalDur);
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RestedRites.Configuration;
 using RestedRites.Patches;
 using RestedRites.Rites;
 using UnityEngine;
@@ -41,7 +42,7 @@ public static class RestedRitesStatAdapter
     {
         // Any other player, or the mod being disabled, clears whatever this owner key left behind
         // instead of leaving old bonuses on the character.
-        if (player == null || player != Player.m_localPlayer || !RestedRites.Configuration.ModConfig.ModEnabled.Value)
+        if (player == null || player != Player.m_localPlayer || !ModConfig.ModEnabled.Value)
         {
             if (player != null)
             {
@@ -114,14 +115,14 @@ public static class RestedRitesStatAdapter
             // The charge is used up before the multiplier is applied, so only one attack gets the
             // empowered multiplier. If the 3pc bonus is gone, the charge stays armed until it returns.
             s_bloodboundEmpowered = false;
-            ctx.AddMultiplier(RestedRites.Configuration.ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value, "The Bloodbound (Empowered)");
+            ctx.AddMultiplier(ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value, "The Bloodbound (Empowered)");
             FeedbackManager.TriggerBloodboundStrike(ctx.Hit.m_point);
         }
 
         // High Stamina: 4pc Plains Tribe Fire Bonus
         if (AttunementManager.HasActiveSetBonus(attacker, SetId.ThePlainsTribe, 4))
         {
-            ctx.AddExtraDamageFromPhysical(DamageType.Fire, RestedRites.Configuration.ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value / 100f, "The Plains Tribe (4pc)");
+            ctx.AddExtraDamageFromPhysical(DamageType.Fire, ModConfig.Set_PlainsTribe_4pc_FireDamagePercent.Value / 100f, "The Plains Tribe (4pc)");
         }
 
         // Charred Duo Bow Damage
@@ -134,7 +135,7 @@ public static class RestedRitesStatAdapter
                                  ctx.GetDamage(DamageType.Poison) > 0.01f;
             if (hasElementalDamage)
             {
-                ctx.AddIncreasedPercent(RestedRites.Configuration.ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value / 100f, "The Charred Duo");
+                ctx.AddIncreasedPercent(ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value / 100f, "The Charred Duo");
             }
         }
     }
@@ -150,7 +151,7 @@ public static class RestedRitesStatAdapter
             // The cooldown shrinks as power grows: with the default 75s, power 1 gives 75s and
             // power 1.5 gives 50s. Power at 0.01 or below keeps the setting so the division never
             // blows up.
-            float baseCooldown = RestedRites.Configuration.ModConfig.SeekerSoldier_CooldownSeconds.Value;
+            float baseCooldown = ModConfig.SeekerSoldier_CooldownSeconds.Value;
             float mitigationCooldown = carapacePower > 0.01f ? baseCooldown / carapacePower : baseCooldown;
             if (ProcCooldownManager.TryTrigger(player, $"{OwnerKey}_CarapaceWard", mitigationCooldown))
             {
@@ -159,7 +160,7 @@ public static class RestedRitesStatAdapter
                 float originalDmg = ctx.GetTotalDamage();
                 // Only blunt, pierce and slash are cut by the mitigation (80% by default, leaving
                 // 20%). Elemental damage in the same hit goes through unchanged.
-                float mitigation = RestedRites.Configuration.ModConfig.SeekerSoldier_DamageMitigation.Value;
+                float mitigation = ModConfig.SeekerSoldier_DamageMitigation.Value;
                 ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Blunt);
                 ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Pierce);
                 ctx.AddMultiplier(1f - mitigation / 100f, "Carapace Ward", DamageType.Slash);
@@ -170,7 +171,7 @@ public static class RestedRitesStatAdapter
                 // Hive's Chitin 3pc: Counter-Attack
                 if (ctx.Attacker != null && AttunementManager.HasActiveSetBonus(player, SetId.TheHiveChitin, 3))
                 {
-                    float reflectPercent = RestedRites.Configuration.ModConfig.Set_HiveChitin_3pc_ReflectPercent.Value;
+                    float reflectPercent = ModConfig.Set_HiveChitin_3pc_ReflectPercent.Value;
                     if (DamagePipeline.ReflectDamage(player, ctx.Attacker, ctx, reflectPercent / 100f, DamageType.Blunt, "Carapace Counter"))
                     {
                         FeedbackManager.TriggerCarapaceCounter(ctx.Attacker, originalDmg * (reflectPercent / 100f));
@@ -184,7 +185,7 @@ public static class RestedRitesStatAdapter
         if (ctx.Attacker != null && !ctx.Hit.m_ranged && AttunementManager.HasActiveSetBonus(player, SetId.TheGelatinousHorde, 3))
         {
             // Applies to melee hits only, so ranged attackers are never frosted back.
-            DamagePipeline.ApplyOnHitStatus(ctx.Attacker, "Frost", 0f, RestedRites.Configuration.ModConfig.Set_GelatinousHorde_3pc_ChillDuration.Value, player);
+            DamagePipeline.ApplyOnHitStatus(ctx.Attacker, "Frost", 0f, ModConfig.Set_GelatinousHorde_3pc_ChillDuration.Value, player);
         }
     }
 
@@ -202,8 +203,8 @@ public static class RestedRitesStatAdapter
             // The Draugr 3pc bonus is read each time the proc fires, so gaining or losing the set
             // changes the next cooldown right away.
             float cooldown = hasDraugrBonus
-                ? RestedRites.Configuration.ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value
-                : RestedRites.Configuration.ModConfig.Vile_CooldownSeconds.Value;
+                ? ModConfig.Set_DraugrRevenants_3pc_LastStandCooldownSeconds.Value
+                : ModConfig.Vile_CooldownSeconds.Value;
             
             if (ProcCooldownManager.TryTrigger(player, $"{OwnerKey}_LastStand", cooldown, useInternalTime: true))
             {
@@ -236,7 +237,7 @@ public static class RestedRitesStatAdapter
             // Arms one empowered attack for the next outgoing hit, which is used up in
             // OnAttackerModifiers. More kills before then don't stack the charge.
             s_bloodboundEmpowered = true;
-            player.Message(MessageHud.MessageType.TopLeft, $"<color=#FF4500><b>Bloodbound: Next attack deals {RestedRites.Configuration.ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value:0.#}x damage!</b></color>");
+            player.Message(MessageHud.MessageType.TopLeft, $"<color=#FF4500><b>Bloodbound: Next attack deals {ModConfig.Set_Bloodbound_3pc_DamageMultiplier.Value:0.#}x damage!</b></color>");
         }
     }
 
@@ -278,11 +279,11 @@ public static class RestedRitesStatAdapter
                 bool isRanged = ctx.Hit.m_ranged;
                 // Power sets the proc chance only on ranged hits. Melee rolls the light-attack
                 // chance setting.
-                float chance = isRanged ? tarPower : RestedRites.Configuration.ModConfig.Growth_TarProcChanceLight.Value;
+                float chance = isRanged ? tarPower : ModConfig.Growth_TarProcChanceLight.Value;
 
                 if (UnityEngine.Random.Range(0f, 100f) < chance)
                 {
-                    DamagePipeline.ApplyOnHitStatus(victim, "Tarred", 0f, RestedRites.Configuration.ModConfig.Growth_TarDuration.Value, attacker);
+                    DamagePipeline.ApplyOnHitStatus(victim, "Tarred", 0f, ModConfig.Growth_TarDuration.Value, attacker);
                     FeedbackManager.TriggerTarProc(victim);
                 }
             }
@@ -293,11 +294,11 @@ public static class RestedRitesStatAdapter
                 bool isRanged = ctx.Hit.m_ranged;
                 // Same chance rule as the tar proc: ranged uses power as a percent, melee the
                 // light-attack chance setting.
-                float chance = isRanged ? frostPower : RestedRites.Configuration.ModConfig.FrostBlob_ChillProcChanceLight.Value;
+                float chance = isRanged ? frostPower : ModConfig.FrostBlob_ChillProcChanceLight.Value;
 
                 if (UnityEngine.Random.Range(0f, 100f) < chance)
                 {
-                    DamagePipeline.ApplyOnHitStatus(victim, "Frost", 0f, RestedRites.Configuration.ModConfig.FrostBlob_ChillDuration.Value, attacker);
+                    DamagePipeline.ApplyOnHitStatus(victim, "Frost", 0f, ModConfig.FrostBlob_ChillDuration.Value, attacker);
                     FeedbackManager.TriggerFrostProc(victim);
                 }
             }
@@ -310,7 +311,7 @@ public static class RestedRitesStatAdapter
     /// </summary>
     private static IEnumerable<(string Label, string Description)>? ProvideGlossaryCategory(Player? player)
     {
-        if (player == null || !RestedRites.Configuration.ModConfig.ModEnabled.Value)
+        if (player == null || !ModConfig.ModEnabled.Value)
             return null;
 
         var attunedEntries = AttunementManager.GetAttunedEntries(player);
@@ -335,7 +336,7 @@ public static class RestedRitesStatAdapter
         var list = new List<(string Label, string Description)>();
 
         string statusHeader = isRested
-            ? $"{activeSlots}/{unlockedSlots} Active (Comfort {comfort} • {RestedRites.Configuration.ModConfig.ProgressionType.Value} Model)"
+            ? $"{activeSlots}/{unlockedSlots} Active (Comfort {comfort} • {ModConfig.ProgressionType.Value} Model)"
             : $"Inactive (Requires Rested • Comfort {comfort})";
         list.Add(("Attunement Status", statusHeader));
 

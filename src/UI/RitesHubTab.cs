@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using RestedRites.Patches;
 using RestedRites.Rites;
 using RestedRites.Services;
 using VikingLib.UI.Hub;
@@ -147,7 +148,7 @@ namespace RestedRites.UI
             return view;
         }
 
-        public void BuildContent(UnityEngine.RectTransform container)
+        public void BuildContent(RectTransform container)
         {
             // Structured BuildView is used instead.
         }
@@ -520,7 +521,7 @@ namespace RestedRites.UI
         {
             // Looks the effect up by the stable hash of its name and casts it; the result is null
             // when the effect is absent or of another type.
-            return player.GetSEMan()?.GetStatusEffect(StringExtensionMethods.GetStableHashCode("Rested")) as SE_Rested;
+            return player.GetSEMan()?.GetStatusEffect("Rested".GetStableHashCode()) as SE_Rested;
         }
 
         private static int ResolveDisplayComfort(Player player, SE_Rested rested)
@@ -529,7 +530,7 @@ namespace RestedRites.UI
             {
                 // Prefers the comfort stored by the patch when the buff started, so the shown
                 // value matches the active buff rather than the player's current surroundings.
-                int resolved = RestedRites.Patches.SERestedPatch.GetComfortLevel(rested);
+                int resolved = SERestedPatch.GetComfortLevel(rested);
                 if (resolved > 0)
                 {
                     return resolved;
@@ -606,7 +607,7 @@ namespace RestedRites.UI
         {
             // Floors and clamps before splitting. Example: 125.7 s gives 125, shown as "2m 05s";
             // 42 s gives "42s"; a negative input gives "0s".
-            var total = UnityEngine.Mathf.Max(0, UnityEngine.Mathf.FloorToInt(seconds));
+            var total = Mathf.Max(0, Mathf.FloorToInt(seconds));
             int min = total / 60;
             int sec = total % 60;
             if (min <= 0)
