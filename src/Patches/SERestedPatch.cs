@@ -339,17 +339,16 @@ namespace RestedRites.Patches
                 }
             }
 
-            int currentComfort = GetComfortLevel(rested);
             string restedName = Localization.instance != null ? Localization.instance.Localize("$se_rested_name") : "Rested";
             // For example, comfort 4 with two attuned creatures gives the name of the form "Rested
             // 4 (A, B)"; without any, just "Rested 4".
             if (names.Count > 0)
             {
-                rested.m_name = $"{restedName} {currentComfort} ({string.Join(", ", names)})";
+                rested.m_name = $"{restedName} {comfort} ({string.Join(", ", names)})";
             }
             else
             {
-                rested.m_name = $"{restedName} {currentComfort}";
+                rested.m_name = $"{restedName} {comfort}";
             }
         }
 

@@ -386,11 +386,10 @@ public static class RestedRitesStatAdapter
             var activeSetCounts = AttunementManager.GetActiveSetCounts(player);
             bool hasSetHeader = false;
 
-            foreach (var (setId, count) in activeSetCounts)
+            foreach (var (setId, equipped) in activeSetCounts)
             {
                 if (SetDatabase.TryGetSet(setId, out var set))
                 {
-                    int equipped = count;
                     // Sets with fewer than two pieces are left out, and the header appears only
                     // above the first set that qualifies.
                     if (equipped >= 2)
