@@ -131,8 +131,8 @@ public static class RestedRitesStatAdapter
             // Any elemental damage over 0.01 counts, not only fire or poison. The two extra checks
             // add weight only if fire or poison are left out of the elemental total.
             bool hasElementalDamage = ctx.GetTotalElementalDamage() > 0.01f ||
-                                 ctx.GetDamage(DamageType.Fire) > 0.01f ||
-                                 ctx.GetDamage(DamageType.Poison) > 0.01f;
+                                     ctx.GetDamage(DamageType.Fire) > 0.01f ||
+                                     ctx.GetDamage(DamageType.Poison) > 0.01f;
             if (hasElementalDamage)
             {
                 ctx.AddIncreasedPercent(ModConfig.Set_CharredDuo_2pc_ElementalArrowDamage.Value / 100f, "The Charred Duo");
